@@ -1,0 +1,208 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Net;
+using System.Text;
+
+namespace welviza
+{
+    internal class HttpUtils
+    {
+        /// <summary>
+        /// The callback gets the image on success and null on an exception. It is never called when
+        /// no cached file could be produced. Image.FromFile keeps the cache file open until the
+        /// image is disposed.
+        /// </summary>
+        public static void ObtainImage(string url, Action<Image> action)
+        {
+            WTUtils.RunAsync(() =>
+            {
+                try
+                {
+                    var dstFile = GetImage(url);
+                    if (!string.IsNullOrEmpty(dstFile) && File.Exists(dstFile))
+                    {
+                        var image = Image.FromFile(dstFile);
+                        action(image);
+                    }
+                }
+                catch (Exception e)
+                {
+                    WTLog.FileLine("update ad pos image view failed: " + e);
+                    action(null);
+                }
+            }, null);
+        }
+
+        /// <summary>
+        /// The cache key is the MD5 of the URL, so once a file exists the same URL is served from
+        /// disk without a request. Returns "" rather than null when nothing is available.
+        /// </summary>
+        public static string GetImage(string url)
+        {
+            if (string.IsNullOrEmpty(url)) return "";
+            var finalName = WTUtils.MD5Encrypt32(url);
+
+            var imgCacheDir = WTUtils.AppDataFile("img_caches");
+            if (!Directory.Exists(imgCacheDir)) Directory.CreateDirectory(imgCacheDir);
+            var dstFile = imgCacheDir + '\\' + finalName;
+            if (File.Exists(dstFile)) return dstFile;
+            try
+            {
+                using (var responseStream = WebRequest.Create(url).GetResponse().GetResponseStream())
+                {
+                    FileUtils.WriteStream(dstFile, responseStream);
+                }
+            }
+            catch (Exception e)
+            {
+                WTLog.FileLine("get image(" + url + ") error: " + e);
+            }
+
+            if (File.Exists(dstFile)) return dstFile;
+            return "";
+        }
+
+        public static void ObtainString(string url, Action<string> callback)
+        {
+            WTUtils.RunAsync(() =>
+            {
+                var str = HttpGet(url);
+                callback(str);
+            }, null);
+        }
+
+        /// <summary>
+        /// GetResponse throws on 4xx/5xx statuses, so those also end in the catch and return null.
+        /// </summary>
+        public static string HttpGet(string url)
+        {
+            try
+            {
+                var httpWebRequest = (HttpWebRequest) WebRequest.Create(url);
+                httpWebRequest.Method = "GET";
+                var responseStream = ((HttpWebResponse) httpWebRequest.GetResponse()).GetResponseStream();
+                var streamReader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
+                var result = streamReader.ReadToEnd();
+                streamReader.Close();
+                responseStream.Close();
+                return result;
+            }
+            catch (Exception e)
+            {
+                WTLog.FileLine("http get(" + url + ") error: " + e);
+            }
+
+            return null;
+        }
+
+        public static void DownloadFile(string url, string dstFile, Action<int, int> progressCallback,
+            Action<string> finishCallback)
+        {
+            WTUtils.RunAsync(() =>
+            {
+                var success = DownloadFileSync(url, dstFile, progressCallback);
+                // An empty string signals failure; otherwise the callback gets the destination
+                // path back.
+                finishCallback(success ? dstFile : "");
+            }, null);
+        }
+
+        public static bool DownloadFileSync(string url, string dstFile, Action<int, int> progressCb = null)
+        {
+            var isSucceeded = false;
+
+            try
+            {
+                var httpResponse = (HttpWebResponse) ((HttpWebRequest) WebRequest.Create(url)).GetResponse();
+                // This is -1 when the server sends no length, and that -1 is passed through as the
+                // total.
+                var totalBytes = httpResponse.ContentLength;
+                var responseStream = httpResponse.GetResponseStream();
+                var fs = new FileStream(dstFile, FileMode.Create);
+                long totalDownloadedByte = 0;
+                var bufferSize = 1024 * 64;
+                var by = new byte[bufferSize];
+                var osize = responseStream.Read(by, 0, bufferSize);
+                while (osize > 0)
+                {
+                    totalDownloadedByte = osize + totalDownloadedByte;
+                    fs.Write(by, 0, osize);
+                    osize = responseStream.Read(by, 0, bufferSize);
+                    // Reported after the next read, so the last call carries the full count. For
+                    // example, a 100 KB body gives 65536 and then 102400. Both values are cast to
+                    // int.
+                    progressCb?.Invoke((int) totalDownloadedByte, (int) totalBytes);
+                }
+
+                fs.Close();
+                responseStream.Close();
+                isSucceeded = true;
+            }
+            catch (Exception e)
+            {
+                WTLog.FileLine("download file(" + url + ") failed: " + e);
+            }
+
+            return isSucceeded;
+        }
+
+        /// <summary>
+        /// The data must already be form-encoded. ContentLength counts UTF-8 bytes, not characters.
+        /// </summary>
+        public static string HttpPost(string url, string data)
+        {
+            try
+            {
+                var httpWebRequest = (HttpWebRequest) WebRequest.Create(url);
+                httpWebRequest.Method = "POST";
+                httpWebRequest.ContentType = "application/x-www-form-urlencoded";
+                httpWebRequest.ContentLength = Encoding.UTF8.GetByteCount(data);
+                var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream(), Encoding.GetEncoding("utf-8"));
+                streamWriter.Write(data);
+                streamWriter.Close();
+                var responseStream = ((HttpWebResponse) httpWebRequest.GetResponse()).GetResponseStream();
+                var streamReader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
+                var result = streamReader.ReadToEnd();
+                streamReader.Close();
+                responseStream.Close();
+                return result;
+            }
+            catch (Exception e)
+            {
+                WTLog.FileLine("http post(" + url + ") error: " + e);
+            }
+
+            return null;
+        }
+
+        public static string HttpPostMultipartForm(string url, MultipartFormData form)
+        {
+            string html = null;
+
+            try
+            {
+                var request = (HttpWebRequest) HttpWebRequest.Create(url);
+                request.Method = "POST";
+                // The form is written before GetResponse, because the request body has to be
+                // complete before the response is requested.
+                form.WriteTo(request);
+
+                using (var response = (HttpWebResponse) request.GetResponse())
+                {
+                    var stream = response.GetResponseStream();
+                    var sr = new StreamReader(stream, Encoding.GetEncoding("utf-8"));
+                    html = sr.ReadToEnd();
+                    sr.Close();
+                    stream.Close();
+                }
+            }
+            catch (Exception e)
+            {
+                WTLog.FileLine("http post multi form(" + url + ") error: " + e);
+            }
+
+            return html;
+        }
+    }
+}
