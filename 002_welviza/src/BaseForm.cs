@@ -1,10 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using welviza.config;
-using welviza.sidebar;
 using welviza.utils;
-using welviza.wsocket;
 
 namespace welviza
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using welviza.device.ios;
 using welviza.driver;
-using welviza.extend;
 using welviza.pc;
 
 /****************************************************************

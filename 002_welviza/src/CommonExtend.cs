@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using welviza.device;
-using welviza.device.android;
 
 namespace welviza
 {

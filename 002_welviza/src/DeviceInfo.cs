@@ -71,6 +71,8 @@ namespace welviza
             STATUS_NETWORK_OK,
             STATUS_IOS_INVALID, STATUS_IOS_OK,
             STATUS_ANDROID_ONLINE, STATUS_ANDROID_OFFLINE, STATUS_ANDROID_NO_PERMISSIONS, STATUS_ANDROID_UNAUTHORIZED, STATUS_ANDROID_NEED_REBOOT, STATUS_ANDROID_UNKNOWN,
+            // the state a network phone is saved and found in, which IsAvailable reads
+            STATUS_INIT = STATUS_NETWORK_OK,
         }
 
         // Override the ToString method for better representation

@@ -134,12 +134,6 @@ namespace welviza
             }
         }
     }
-    public enum FormPartType
-    {
-        KV,
-        TEXT_FILE,
-        BINARY_FILE
-    }
     class FormPart
     {
         public readonly string key;

@@ -146,7 +146,7 @@ namespace welviza
         internal void SetDisplayView(Control dv, bool isopengl)
         {
             // The render type is recorded before the old view is swapped out.
-            Settings.SetRenderType(isopengl ? RenderType.OpenGL : RenderType.Regular );
+            Settings.SetRenderType(isopengl ? RenderType.OpenGL : RenderType.CPU );
             
             this.SuspendLayout();
 

@@ -1,6 +1,7 @@
 using ePnpGui.Utils;
 using System;
 using System.Collections.Generic;
+using welviza.pc;
 using welviza.utils;
 
 namespace welviza
@@ -181,7 +182,7 @@ namespace welviza
                 }
                 else if (hasUSBDevice)
                 {
-                    return IPhoneUSBStatus.CONNECTED_SUCCESS;
+                    return IPhoneUSBStatus.CONNECTED_OK;
                 }
                 else if (hasMTPDevice)
                 {

@@ -73,7 +73,7 @@ namespace welviza
         [HandleProcessCorruptedStateExceptions]
         private void InitGLView()
         {
-            if (Settings.GetRenderType() == RenderType.OpenTK) {
+            if (Settings.GetRenderType() == RenderType.OpenGL) {
                 try {
                     glControl = new OpenTKGLView();
                     glControl.Load += OnGLLoad;
@@ -269,8 +269,8 @@ namespace welviza
                 // is switched back off afterwards so the next frame draws normally.
                 texFilter.SetABGR(true);
                 OpenTK.Graphics.OpenGL.GL.Enable(EnableCap.Blend);
-                OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactor.SrcAlpha,
-                    OpenTK.Graphics.OpenGL.BlendingFactor.OneMinusSrcAlpha);
+                OpenTK.Graphics.OpenGL.GL.BlendFunc(OpenTK.Graphics.OpenGL.BlendingFactorSrc.SrcAlpha,
+                    OpenTK.Graphics.OpenGL.BlendingFactorDest.OneMinusSrcAlpha);
                 texFilter.SetInputTexture(overlayTex);
                 texFilter.Draw(GLUtils.VERTEX_COORDS, overlayTexCoords);
                 OpenTK.Graphics.OpenGL.GL.Disable(EnableCap.Blend);

@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using welviza.connect;
 using welviza.device;
-using welviza.device.android;
 using welviza.device.ios;
 using welviza.utils;
 using WebSocketSharp;

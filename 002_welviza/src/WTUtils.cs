@@ -234,6 +234,12 @@ namespace welviza
             }
         }
 
+        public static void ShowInfoDialog(string msg, bool isError)
+        {
+            System.Windows.Forms.MessageBox.Show(msg, WTLocale.ProductName(), System.Windows.Forms.MessageBoxButtons.OK,
+                isError ? System.Windows.Forms.MessageBoxIcon.Error : System.Windows.Forms.MessageBoxIcon.Information);
+        }
+
         public static void OpenSysDevMgr()
         {
             StartProcess("devmgmt.msc");

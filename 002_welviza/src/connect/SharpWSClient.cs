@@ -71,10 +71,8 @@ namespace welviza.connect
             _client.OnClose += OnClientClose;
             _client.OnError += OnClientErr;
 
-            // The TCP connect and the handshake each get the full timeout, so a failed attempt can
-            // take up to about twice timeoutMs.
-            _client.TCPConnectTimeout = TimeSpan.FromMilliseconds(timeoutMs);
-            _client.HandshakeTimeout = TimeSpan.FromMilliseconds(timeoutMs);
+            // One timeout for the TCP connect and the handshake.
+            _client.WaitTime = TimeSpan.FromMilliseconds(timeoutMs);
 
             _client.Log.Output = (data, msg) =>
             {

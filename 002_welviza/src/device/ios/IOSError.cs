@@ -1,7 +1,6 @@
 using System.Windows.Forms;
 using welviza.device.ios;
 using welviza.driver;
-using welviza.extend;
 using welviza.pc;
 
 namespace welviza.device.ios
