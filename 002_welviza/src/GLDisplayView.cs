@@ -232,7 +232,7 @@ namespace welviza
 
             curIsIos = isIos;
             string path = isIos ? WTLocale.IOSTutorialImgPath() : WTLocale.AndroidTutorialImgPath();
-            CoverTutorialImageBox.Image = Image.FromFile(WTUtils.AppInstalledFilePath(path));
+            CoverTutorialImageBox.Image = Image.FromFile(WTUtils.AppInstalledFilePath(path).Replace('\\', '/'));
         }
 
 		public void UpdateStatusInfo()

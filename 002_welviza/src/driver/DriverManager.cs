@@ -15,10 +15,10 @@ namespace welviza.driver
         {
             // A relative folder such as "720p" gives "720p\welviza.dll"; the install path is
             // resolved later in Regsvr.
-            x86 = res + @"\welviza.dll";
-            x86_vertical = res + @"\welviza_vertical.dll";
-            x64 = res + @"\welviza64.dll";
-            x64_vertical = res + @"\welviza_vertical64.dll";
+            x86 = System.IO.Path.Combine(res, "welviza.dll");
+            x86_vertical = System.IO.Path.Combine(res, "welviza_vertical.dll");
+            x64 = System.IO.Path.Combine(res, "welviza64.dll");
+            x64_vertical = System.IO.Path.Combine(res, "welviza_vertical64.dll");
         }
 
         public DriverEntry(string x86, string x86_vertical, string x64, string x64_vertical)

@@ -1,0 +1,41 @@
+#!/usr/bin/env bash
+# The bench: two network namespaces joined by a veth pair, the computer's side and the phone's
+# side, each with a default route, so the program's UDP broadcasts never leave them. It starts the
+# stand-ins, runs the given command on the computer's side with stubs/bin on PATH, and on exit
+# stops what it started, by id, and removes what it made.
+#   bash stubs/bench.sh COMMAND [ARGS...]
+# BENCH_DIR (default: a new temporary folder) holds the run's home, registry and logs.
+set -euo pipefail
+here=$(cd "$(dirname "$0")" && pwd)
+id=wz$$
+pc=${id}pc
+phone=${id}ph
+run=${BENCH_DIR:-$(mktemp -d /tmp/welviza-bench.XXXXXX)}
+mkdir -p "$run/home"
+pids=()
+
+cleanup() {
+    for pid in "${pids[@]}"; do kill "$pid" 2>/dev/null || true; done
+    ip netns del "$pc" 2>/dev/null || true
+    ip netns del "$phone" 2>/dev/null || true
+}
+trap cleanup EXIT
+trap 'exit 143' TERM INT
+
+ip netns add "$pc"
+ip netns add "$phone"
+ip link add "${id}a" netns "$pc" type veth peer name "${id}b" netns "$phone"
+ip -n "$pc" addr add 10.77.0.1/24 dev "${id}a"
+ip -n "$phone" addr add 10.77.0.2/24 dev "${id}b"
+for ns in "$pc" "$phone"; do ip -n "$ns" link set lo up; done
+ip -n "$pc" link set "${id}a" up
+ip -n "$phone" link set "${id}b" up
+ip -n "$pc" route add default dev "${id}a"
+ip -n "$phone" route add default dev "${id}b"
+
+export PATH="$here/bin:$PATH" MONO_IOMAP=all HOME="$run/home" XDG_DATA_HOME="$run/home/.local/share"
+export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$run/registry}"
+
+ip netns exec "$pc" "$@" &
+pids+=($!)
+wait "${pids[-1]}"
