@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace welviza.Tests
+{
+    /// <summary>
+    /// Gives the tests their own app-data folder and registry, and stubs/bin on PATH.
+    /// </summary>
+    static class TestEnv
+    {
+        public static readonly string RepoRoot;
+        public static readonly string TempDir;
+
+        static TestEnv()
+        {
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "welviza-tools.slnx"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            RepoRoot = dir;
+            TempDir = Path.Combine(Path.GetTempPath(), "welviza-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(TempDir);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(TempDir, "data"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(TempDir, "registry"));
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(RepoRoot, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        public static void Init()
+        {
+        }
+
+        /// <summary>
+        /// Runs a command and returns its exit code.
+        /// </summary>
+        public static int Run(string exe, string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false }))
+            {
+                p.WaitForExit();
+                return p.ExitCode;
+            }
+        }
+    }
+}
