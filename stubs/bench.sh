@@ -4,14 +4,17 @@
 # stand-ins, runs the given command on the computer's side with stubs/bin on PATH, and on exit
 # stops what it started, by id, and removes what it made.
 #   bash stubs/bench.sh COMMAND [ARGS...]
-# BENCH_DIR (default: a new temporary folder) holds the run's home, registry and logs.
+# BENCH_DIR (default: a new temporary folder) holds the run's app data, registry and logs; the
+# phone stand-in's settings (PHONE_*, stubs/phone/phone.py) pass through. The command gets
+# BENCH_PHONE_IP, BENCH_PHONE_PID, BENCH_PHONE_NS and BENCH_DIR; 10.77.0.3 on the phone's side is
+# left free for a second phone.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 id=wz$$
 pc=${id}pc
 phone=${id}ph
 run=${BENCH_DIR:-$(mktemp -d /tmp/welviza-bench.XXXXXX)}
-mkdir -p "$run/home"
+mkdir -p "$run/data"
 pids=()
 
 cleanup() {
@@ -27,14 +30,21 @@ ip netns add "$phone"
 ip link add "${id}a" netns "$pc" type veth peer name "${id}b" netns "$phone"
 ip -n "$pc" addr add 10.77.0.1/24 dev "${id}a"
 ip -n "$phone" addr add 10.77.0.2/24 dev "${id}b"
+ip -n "$phone" addr add 10.77.0.3/24 dev "${id}b"
 for ns in "$pc" "$phone"; do ip -n "$ns" link set lo up; done
 ip -n "$pc" link set "${id}a" up
 ip -n "$phone" link set "${id}b" up
 ip -n "$pc" route add default dev "${id}a"
 ip -n "$phone" route add default dev "${id}b"
 
-export PATH="$here/bin:$PATH" MONO_IOMAP=all HOME="$run/home" XDG_DATA_HOME="$run/home/.local/share"
+export PATH="$here/bin:$PATH" MONO_IOMAP=all XDG_DATA_HOME="$run/data" BENCH_DIR="$run"
 export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$run/registry}"
+
+# the phone
+PHONE_BIND=10.77.0.2 PHONE_LOG="$run/phone.log" ip netns exec "$phone" python3 "$here/phone/phone.py" &
+pids+=($!)
+export BENCH_PHONE_IP=10.77.0.2 BENCH_PHONE_PID=$! BENCH_PHONE_NS="$phone"
+for _ in $(seq 50); do grep -qs ready "$run/phone.log" && break; sleep 0.1; done
 
 ip netns exec "$pc" "$@" &
 pids+=($!)

@@ -49,7 +49,7 @@ namespace welviza.Tests
                     for (int i = 0; i < 120 && !log.Contains("MainForm show"); i++)
                     {
                         Thread.Sleep(500);
-                        string logDir = Path.Combine(dir, "home", ".local", "share", "welviza", "wtlog");
+                        string logDir = Path.Combine(dir, "data", "welviza", "wtlog");
                         log = Directory.Exists(logDir) ? string.Join("", Directory.GetFiles(logDir).Select(File.ReadAllText)) : "";
                     }
                     Thread.Sleep(1000);

@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using welviza.comps;
+using Xunit;
+
+namespace welviza.Tests
+{
+    /// <summary>
+    /// Runs on the bench (the README's test command), against the phone stand-in.
+    /// </summary>
+    public class NetworkPhoneTests : IDisposable
+    {
+        private class Listener : CommListener
+        {
+            public readonly List<string> Errors = new List<string>();
+            public int Frames, Width, Height, Successes, Disconnects;
+            public byte[] LastFrame;
+
+            public void OnConnectError(string error) { lock (this) Errors.Add(error); }
+            public void OnConnectSuccess() { Successes++; }
+            public void OnDisconnected() { Disconnects++; }
+            public void OnReceiveFrame(DecodeFrame frame)
+            {
+                lock (this)
+                {
+                    Frames++;
+                    Width = frame.width;
+                    Height = frame.height;
+                    LastFrame = frame.pixels.Take(frame.width * frame.height * 3 / 2).ToArray();
+                }
+            }
+        }
+
+        private readonly Listener listener = new Listener();
+        private static readonly string PhoneIP = Environment.GetEnvironmentVariable("BENCH_PHONE_IP");
+
+        public NetworkPhoneTests()
+        {
+            TestEnv.Init();
+            Assert.False(string.IsNullOrEmpty(PhoneIP), "run on the bench: stubs/bench.sh");
+            DeviceConnector.Instance().Register(listener);
+        }
+
+        public void Dispose()
+        {
+            DeviceConnector.Instance().Close();
+            Thread.Sleep(500);
+        }
+
+        private static bool WaitFor(Func<bool> done, int seconds)
+        {
+            for (int i = 0; i < seconds * 10 && !done(); i++) Thread.Sleep(100);
+            return done();
+        }
+
+        private static NetworkDevice Phone(string ip)
+        {
+            return new NetworkDevice(new DeviceInfo(ip, DeviceInfo.DeviceType.TYPE_NETWORK, ip, ip, DeviceInfo.DeviceStatus.STATUS_INIT));
+        }
+
+        [Fact]
+        public void ScanFindsThePhone()
+        {
+            DeviceManager.Refresh(null);
+            Assert.True(WaitFor(() => NetworkScanner.GetAllScanned(false).Any(d => d.Host() == PhoneIP), 15));
+            var found = NetworkScanner.GetAllScanned(false).First(d => d.Host() == PhoneIP);
+            Assert.Equal("phone-standin-1", found.ID());
+            Assert.Equal("Test Phone (SM-G973F)", found.devInfo.device);
+            Assert.True(found.IsAvailable());
+        }
+
+        [Fact]
+        public void ConnectStreamsDecodedFramesAndReconnectsAfterADrop()
+        {
+            DeviceConnector.Instance().Connect(Phone(PhoneIP));
+            Assert.Empty(listener.Errors);
+            Assert.Equal(1, listener.Successes);
+            Assert.True(WaitFor(() => listener.Frames > 10, 20), "frames: " + listener.Frames);
+            Assert.Equal((1280, 720), (listener.Width, listener.Height));
+
+            // the CPU preview shows the frame
+            using (var view = new MyImageView { Size = new Size(640, 360) })
+            using (var bitmap = new Bitmap(640, 360))
+            {
+                view.SetYuvImage(listener.LastFrame, 1280, 720);
+                view.DrawToBitmap(bitmap, new Rectangle(0, 0, 640, 360));
+                Assert.Contains(Enumerable.Range(0, 64).Select(i => bitmap.GetPixel(i * 10, 180)), c => c.R + c.G + c.B > 200);
+            }
+
+            Process.Start("kill", "-USR1 " + Environment.GetEnvironmentVariable("BENCH_PHONE_PID")).WaitForExit();
+            Thread.Sleep(1500);
+            int before = listener.Frames;
+            Assert.True(WaitFor(() => listener.Frames > before + 10, 20), "no frames after the drop");
+            Assert.Equal(0, listener.Disconnects);
+            string phoneLog = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("BENCH_DIR"), "phone.log"));
+            Assert.Contains("received DeviceInfo", phoneLog);
+            Assert.Contains("drop requested", phoneLog);
+        }
+
+        [Fact]
+        public void NewerPhoneAgeGivesTheUpgradeError()
+        {
+            var info = new ProcessStartInfo("ip", "netns exec " + Environment.GetEnvironmentVariable("BENCH_PHONE_NS") + " python3 "
+                + Path.Combine(TestEnv.RepoRoot, "stubs", "phone", "phone.py")) { UseShellExecute = false };
+            info.EnvironmentVariables["PHONE_AGE"] = "2";
+            info.EnvironmentVariables["PHONE_BIND"] = "10.77.0.3";
+            info.EnvironmentVariables["PHONE_LOG"] = Path.Combine(TestEnv.TempDir, "newer-phone.log");
+            using (var phone = Process.Start(info))
+            {
+                try
+                {
+                    Thread.Sleep(1500);
+                    DeviceConnector.Instance().Connect(Phone("10.77.0.3"));
+                    Assert.True(WaitFor(() => listener.Errors.Count > 0, 10));
+                    Assert.Equal(welviza.utils.WTLocale.WarnUpgradePCClient(), listener.Errors[0]);
+                    Assert.False(DeviceConnector.Instance().IsConnected());
+                }
+                finally
+                {
+                    phone.Kill();
+                }
+            }
+        }
+    }
+}
