@@ -19,6 +19,8 @@ pids=()
 
 cleanup() {
     for pid in "${pids[@]}"; do kill "$pid" 2>/dev/null || true; done
+    # the adb stand-in's port relays
+    for file in "$run"/adb/forward-*.pid; do [ -f "$file" ] && kill "$(cat "$file")" 2>/dev/null || true; done
     ip netns del "$pc" 2>/dev/null || true
     ip netns del "$phone" 2>/dev/null || true
 }

@@ -11,9 +11,10 @@ using Xunit;
 namespace welviza.Tests
 {
     /// <summary>
-    /// Runs on the bench (the README's test command), against the phone stand-in.
+    /// Runs on the bench (the README's test command), against the phone stand-in, reached over the
+    /// network or through the adb stand-in.
     /// </summary>
-    public class NetworkPhoneTests : IDisposable
+    public class PhoneTests : IDisposable
     {
         private class Listener : CommListener
         {
@@ -39,7 +40,7 @@ namespace welviza.Tests
         private readonly Listener listener = new Listener();
         private static readonly string PhoneIP = Environment.GetEnvironmentVariable("BENCH_PHONE_IP");
 
-        public NetworkPhoneTests()
+        public PhoneTests()
         {
             TestEnv.Init();
             Assert.False(string.IsNullOrEmpty(PhoneIP), "run on the bench: stubs/bench.sh");
@@ -48,6 +49,7 @@ namespace welviza.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("ADB_STATE", null);
             DeviceConnector.Instance().Close();
             Thread.Sleep(500);
         }
@@ -125,6 +127,49 @@ namespace welviza.Tests
                     phone.Kill();
                 }
             }
+        }
+    
+        [Fact]
+        public void AdbListsThePhoneInEachState()
+        {
+            var expected = new Dictionary<string, DeviceInfo.DeviceStatus>
+            {
+                { "device", DeviceInfo.DeviceStatus.STATUS_ANDROID_ONLINE },
+                { "offline", DeviceInfo.DeviceStatus.STATUS_ANDROID_OFFLINE },
+                { "unauthorized", DeviceInfo.DeviceStatus.STATUS_ANDROID_UNAUTHORIZED },
+                { "no permissions", DeviceInfo.DeviceStatus.STATUS_ANDROID_NO_PERMISSIONS },
+            };
+            foreach (var state in expected)
+            {
+                Environment.SetEnvironmentVariable("ADB_STATE", state.Key);
+                var phone = AndroidDevice.GetDevicesList().Single();
+                Assert.Equal("R58M12ABCDE", phone.ID());
+                Assert.Equal(state.Value, phone.Status());
+            }
+            Environment.SetEnvironmentVariable("ADB_STATE", "device");
+            Assert.Equal("SM G973F", AndroidDevice.GetDevicesList().Single().devInfo.device);
+        }
+
+        [Fact]
+        public void ConnectsThroughAdbForward()
+        {
+            var phone = AndroidDevice.GetDevicesList().Single();
+            DeviceConnector.Instance().Connect(phone);
+            Assert.Empty(listener.Errors);
+            Assert.True(WaitFor(() => listener.Frames > 10, 20), "frames: " + listener.Frames);
+            string forward = Path.Combine(Environment.GetEnvironmentVariable("BENCH_DIR"), "adb", "forward-1936.pid");
+            Assert.True(File.Exists(forward));
+            DeviceConnector.Instance().Close();
+            Assert.True(WaitFor(() => !File.Exists(forward), 5), "the forward stays");
+        }
+
+        [Fact]
+        public void UnauthorizedAdbPhoneGivesItsWarning()
+        {
+            Environment.SetEnvironmentVariable("ADB_STATE", "unauthorized");
+            DeviceConnector.Instance().Connect(AndroidDevice.GetDevicesList().Single());
+            Assert.Equal(new[] { welviza.utils.WTLocale.WarnStatusAndroidUnauthorized() }, listener.Errors);
+            Assert.Equal(0, listener.Successes);
         }
     }
 }
