@@ -48,6 +48,10 @@ pids+=($!)
 export BENCH_PHONE_IP=10.77.0.2 BENCH_PHONE_PID=$! BENCH_PHONE_NS="$phone"
 for _ in $(seq 50); do grep -qs ready "$run/phone.log" && break; sleep 0.1; done
 
+# the iPhone's usbmux service, on the computer's side
+ip netns exec "$pc" python3 "$here/usbmux/usbmuxd.py" &
+pids+=($!)
+
 ip netns exec "$pc" "$@" &
 pids+=($!)
 wait "${pids[-1]}"

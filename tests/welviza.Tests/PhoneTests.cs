@@ -16,7 +16,7 @@ namespace welviza.Tests
     /// </summary>
     public class PhoneTests : IDisposable
     {
-        private class Listener : CommListener
+        internal class Listener : CommListener
         {
             public readonly List<string> Errors = new List<string>();
             public int Frames, Width, Height, Successes, Disconnects;

@@ -27,8 +27,12 @@ namespace welviza.Tests
             Environment.SetEnvironmentVariable("PATH", Path.Combine(RepoRoot, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 
+        /// <summary>
+        /// What the program's start does before any connect: the decoders are set up.
+        /// </summary>
         public static void Init()
         {
+            Assert.True(welviza.driver.WTNative.InitH264Decoder());
         }
 
         /// <summary>
