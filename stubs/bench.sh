@@ -39,7 +39,11 @@ ip -n "$phone" link set "${id}b" up
 ip -n "$pc" route add default dev "${id}a"
 ip -n "$phone" route add default dev "${id}b"
 
-export PATH="$here/bin:$PATH" MONO_IOMAP=all XDG_DATA_HOME="$run/data" BENCH_DIR="$run"
+# typeperf is a program, so that it is found by its process name
+mkdir -p "$run/bin"
+gcc -O2 -o "$run/bin/typeperf.exe" "$here/typeperf/typeperf.c"
+
+export PATH="$run/bin:$here/bin:$PATH" MONO_IOMAP=all XDG_DATA_HOME="$run/data" BENCH_DIR="$run"
 export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$run/registry}"
 
 # the phone
