@@ -4,7 +4,8 @@
 # stand-ins, runs the given command on the computer's side with stubs/bin on PATH, and on exit
 # stops what it started, by id, and removes what it made.
 #   bash stubs/bench.sh COMMAND [ARGS...]
-# BENCH_DIR (default: a new temporary folder) holds the run's app data, registry and logs; the
+# BENCH_DIR (default: a new temporary folder) holds the run's app data, registry, logs and what the
+# web stand-in received (web/); the
 # phone stand-in's settings (PHONE_*, stubs/phone/phone.py) pass through. The command gets
 # BENCH_PHONE_IP, BENCH_PHONE_PID, BENCH_PHONE_NS and BENCH_DIR; 10.77.0.3 on the phone's side is
 # left free for a second phone.
@@ -23,6 +24,7 @@ cleanup() {
     for file in "$run"/adb/forward-*.pid; do [ -f "$file" ] && kill "$(cat "$file")" 2>/dev/null || true; done
     ip netns del "$pc" 2>/dev/null || true
     ip netns del "$phone" 2>/dev/null || true
+    rm -rf "/etc/netns/$pc"
 }
 trap cleanup EXIT
 trap 'exit 143' TERM INT
@@ -51,6 +53,22 @@ PHONE_BIND=10.77.0.2 PHONE_LOG="$run/phone.log" ip netns exec "$phone" python3 "
 pids+=($!)
 export BENCH_PHONE_IP=10.77.0.2 BENCH_PHONE_PID=$! BENCH_PHONE_NS="$phone"
 for _ in $(seq 50); do grep -qs ready "$run/phone.log" && break; sleep 0.1; done
+
+# the web servers, on the computer's side: their names on 127.0.0.1 in the side's own hosts file,
+# a certificate for them from a CA of this run, which Mono is given to trust
+names="www.vcam-updates.example res-release.configs.example feedback.example stats.example forms.example www.vcam-home.example docs.vcam-home.example"
+web="$run/web"
+mkdir -p "$web" "/etc/netns/$pc"
+{ echo "127.0.0.1 localhost"; for name in $names; do echo "127.0.0.1 $name"; done; } > "/etc/netns/$pc/hosts"
+openssl req -x509 -newkey rsa:2048 -nodes -keyout "$web/ca.key" -out "$web/ca.pem" -days 2 -subj "/CN=welviza bench CA" 2>/dev/null
+openssl req -newkey rsa:2048 -nodes -keyout "$web/server.key" -out "$web/server.csr" -subj "/CN=welviza bench web" 2>/dev/null
+echo "subjectAltName=$(for name in $names; do printf 'DNS:%s,' "$name"; done | sed 's/,$//')" > "$web/ext"
+openssl x509 -req -in "$web/server.csr" -CA "$web/ca.pem" -CAkey "$web/ca.key" -CAcreateserial -days 2 -extfile "$web/ext" -out "$web/server.pem" 2>/dev/null
+export XDG_CONFIG_HOME="$run/config"
+cert-sync --user "$web/ca.pem" > /dev/null
+cp -r "$here/web/release" "$web/release"
+WEB_DATA="$web" WEB_RELEASE="$web/release" ip netns exec "$pc" python3 "$here/web/web.py" "$web/server.pem" "$web/server.key" &
+pids+=($!)
 
 # the iPhone's usbmux service, on the computer's side
 ip netns exec "$pc" python3 "$here/usbmux/usbmuxd.py" &

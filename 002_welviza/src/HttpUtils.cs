@@ -22,7 +22,7 @@ namespace welviza
                     var dstFile = GetImage(url);
                     if (!string.IsNullOrEmpty(dstFile) && File.Exists(dstFile))
                     {
-                        var image = Image.FromFile(dstFile);
+                        var image = Image.FromFile(dstFile.Replace('\\', '/'));
                         action(image);
                     }
                 }

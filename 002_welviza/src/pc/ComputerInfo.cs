@@ -49,7 +49,17 @@ namespace welviza.pc
             try
             {
                 this.language = CultureInfo.InstalledUICulture.Name;
-
+                this.os = PCDeviceUtils.GetSystemName();
+                this.cpu = PCDeviceUtils.GetCPUName();
+                this.gpu = PCDeviceUtils.GetGPUName();
+                var size = PCDeviceUtils.GetScreenSize();
+                this.screen_width = size[0];
+                this.screen_height = size[1];
+                this.cpu_mem_gb = PCDeviceUtils.GetSystemMemorySizeOfGB();
+                this.gpu_mem_gb = PCDeviceUtils.GetGPUMemorySize();
+                PCDeviceUtils.GetDpi(ref this.dpix, ref this.dpiy);
+                // Win32_ComputerSystemProduct comes last: where there is no WMI it throws, and the
+                // fields above are kept.
                 foreach (ManagementObject disk in new ManagementClass("Win32_ComputerSystemProduct").GetInstances().Cast<ManagementObject>())
                 {
                     // Null WMI values become empty strings. If there are several product
@@ -61,15 +71,6 @@ namespace welviza.pc
                         else if (PC.Name == "Version") this.model = (PC.Value != null) ? PC.Value.ToString() : "";
                     }
                 }
-                this.os = PCDeviceUtils.GetSystemName();
-                this.cpu = PCDeviceUtils.GetCPUName();
-                this.gpu = PCDeviceUtils.GetGPUName();
-                var size = PCDeviceUtils.GetScreenSize();
-                this.screen_width = size[0];
-                this.screen_height = size[1];
-                this.cpu_mem_gb = PCDeviceUtils.GetSystemMemorySizeOfGB();
-                this.gpu_mem_gb = PCDeviceUtils.GetGPUMemorySize();
-                PCDeviceUtils.GetDpi(ref this.dpix, ref this.dpiy);
 
             }
             catch (Exception e)
