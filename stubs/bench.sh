@@ -19,7 +19,8 @@ mkdir -p "$run/data"
 pids=()
 
 cleanup() {
-    for pid in "${pids[@]}"; do kill "$pid" 2>/dev/null || true; done
+    # each was started in a session of its own: its group goes with it, children included
+    for pid in "${pids[@]}"; do kill -- "-$pid" 2>/dev/null || true; done
     # the adb stand-in's port relays
     for file in "$run"/adb/forward-*.pid; do [ -f "$file" ] && kill "$(cat "$file")" 2>/dev/null || true; done
     ip netns del "$pc" 2>/dev/null || true
@@ -49,7 +50,7 @@ export PATH="$run/bin:$here/bin:$PATH" MONO_IOMAP=all XDG_DATA_HOME="$run/data" 
 export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$run/registry}"
 
 # the phone
-PHONE_BIND=10.77.0.2 PHONE_LOG="$run/phone.log" ip netns exec "$phone" python3 "$here/phone/phone.py" &
+PHONE_BIND=10.77.0.2 PHONE_LOG="$run/phone.log" setsid ip netns exec "$phone" python3 "$here/phone/phone.py" &
 pids+=($!)
 export BENCH_PHONE_IP=10.77.0.2 BENCH_PHONE_PID=$! BENCH_PHONE_NS="$phone"
 for _ in $(seq 50); do grep -qs ready "$run/phone.log" && break; sleep 0.1; done
@@ -67,13 +68,13 @@ openssl x509 -req -in "$web/server.csr" -CA "$web/ca.pem" -CAkey "$web/ca.key" -
 export XDG_CONFIG_HOME="$run/config"
 cert-sync --user "$web/ca.pem" > /dev/null
 cp -r "$here/web/release" "$web/release"
-WEB_DATA="$web" WEB_RELEASE="$web/release" ip netns exec "$pc" python3 "$here/web/web.py" "$web/server.pem" "$web/server.key" &
+WEB_DATA="$web" WEB_RELEASE="$web/release" setsid ip netns exec "$pc" python3 "$here/web/web.py" "$web/server.pem" "$web/server.key" &
 pids+=($!)
 
 # the iPhone's usbmux service, on the computer's side
-ip netns exec "$pc" python3 "$here/usbmux/usbmuxd.py" &
+setsid ip netns exec "$pc" python3 "$here/usbmux/usbmuxd.py" &
 pids+=($!)
 
-ip netns exec "$pc" "$@" &
+setsid ip netns exec "$pc" "$@" &
 pids+=($!)
 wait "${pids[-1]}"
