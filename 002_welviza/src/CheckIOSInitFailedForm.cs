@@ -41,6 +41,8 @@ namespace welviza
             this.RecheckBtn.Text = WTLocale.CheckAgain();
             this.InstallAMDSLabel.Text = WTLocale.InstallAMDS();
             this.FixAllBtn.Text = WTLocale.FixOneClick();
+            // The check's thread reports through Invoke, which needs the window handle.
+            this.CreateHandle();
             this.CheckStatus(true);
         }
 
