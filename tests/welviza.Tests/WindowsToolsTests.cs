@@ -30,8 +30,23 @@ namespace welviza.Tests
                 CPUMonitor.Stop();
             }
             Thread.Sleep(500);
-            Assert.Empty(Process.GetProcessesByName("typeperf"));
+            Assert.Empty(Process.GetProcessesByName("typeperf").Where(IsRunning));
             Assert.Equal(-1, CPUMonitor.CPUUsage());
+        }
+
+        /// <summary>
+        /// An ended process whose parent has gone may stay a zombie here, where nothing reaps it.
+        /// </summary>
+        private static bool IsRunning(Process p)
+        {
+            try
+            {
+                return !System.IO.File.ReadAllText("/proc/" + p.Id + "/stat").Contains(") Z ");
+            }
+            catch (System.IO.IOException)
+            {
+                return false;
+            }
         }
 
         [Fact]
