@@ -10,6 +10,7 @@ namespace welviza
     /// </summary>
     static class ConnectStatus
     {
+        private static readonly object locker = new object();
         private static readonly Random random = new Random();
         private static long connectStartMs;
 
@@ -26,12 +27,11 @@ namespace welviza
         public static long averageNetworkDelayMs;
         public static int averageDisplayFPS = -1;
         public static long averageDisDelayMsFromReceive;
-        public static long averageDecodeMs;
 
         // sums of the second being counted
         private static long netSecondStartMs, netBytes, netDelaySum, camDelaySum;
         private static int netFrames;
-        private static long disSecondStartMs, disDelaySum, decodeMsSum;
+        private static long disSecondStartMs, disDelaySum;
         private static int disFrames;
 
         public static float cpuUsage { get { return (float)CPUMonitor.CPUUsage(); } }
@@ -53,17 +53,17 @@ namespace welviza
 
         public static void ConnectStarted(WTDevice device)
         {
-            lock (random)
+            lock (locker)
             {
                 sessionID = random.Next(1, int.MaxValue);
                 connectDevice = device;
                 isUsbConnect = device != null && device.IsUsbConnect();
                 connectStartMs = WTUtils.CurTimeMs();
                 width = height = 0;
-                averageBitrateKbits = averageCameraDelayMs = averageNetworkDelayMs = averageDisDelayMsFromReceive = averageDecodeMs = 0;
+                averageBitrateKbits = averageCameraDelayMs = averageNetworkDelayMs = averageDisDelayMsFromReceive = 0;
                 averageNetworkFPS = averageDisplayFPS = -1;
                 netSecondStartMs = disSecondStartMs = connectStartMs;
-                netBytes = netDelaySum = camDelaySum = disDelaySum = decodeMsSum = 0;
+                netBytes = netDelaySum = camDelaySum = disDelaySum = 0;
                 netFrames = disFrames = 0;
             }
         }
@@ -101,7 +101,7 @@ namespace welviza
         /// </summary>
         public static void CalNetworkAverageInfo(int length, long netDelayMs, long camDelayMs)
         {
-            lock (random)
+            lock (locker)
             {
                 netBytes += length;
                 netDelaySum += netDelayMs;
@@ -123,26 +123,25 @@ namespace welviza
         }
 
         /// <summary>
-        /// Counts one frame decoded; once a second has passed the sums become the averages.
+        /// Counts one frame decoded; once a second has passed the sums become the averages. The
+        /// decode time is not kept: nothing shows it.
         /// </summary>
         public static void CalDisplayAverageInfo(int frameWidth, int frameHeight, long receivePtMs, long decodeMs)
         {
-            lock (random)
+            lock (locker)
             {
                 width = frameWidth;
                 height = frameHeight;
                 long now = WTUtils.CurTimeMs();
                 disDelaySum += Math.Max(now - receivePtMs, 0);
-                decodeMsSum += decodeMs;
                 disFrames++;
                 long elapsed = now - disSecondStartMs;
                 if (elapsed >= 1000)
                 {
                     averageDisplayFPS = (int)(disFrames * 1000 / elapsed);
                     averageDisDelayMsFromReceive = disDelaySum / disFrames;
-                    averageDecodeMs = decodeMsSum / disFrames;
                     disSecondStartMs = now;
-                    disDelaySum = decodeMsSum = 0;
+                    disDelaySum = 0;
                     disFrames = 0;
                 }
             }

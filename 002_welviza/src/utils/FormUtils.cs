@@ -9,9 +9,10 @@ namespace welviza.utils
         /// </summary>
         public static void ShowForm(Form form, Form parent)
         {
-            form.StartPosition = FormStartPosition.CenterParent;
-            form.Show(parent);
+            // a form shown without blocking is not centred by CenterParent
+            form.StartPosition = FormStartPosition.Manual;
             CenterOn(form, parent);
+            form.Show(parent);
         }
 
         /// <summary>
