@@ -63,8 +63,7 @@ namespace welviza.Tests
             {
                 DeviceConnector.Instance().Connect(IOSDevice.GetDevicesList(3).Single());
                 Assert.Empty(listener.Errors);
-                for (int i = 0; i < 200 && listener.Frames <= 10; i++) Thread.Sleep(100);
-                Assert.True(listener.Frames > 10, "frames: " + listener.Frames);
+                Assert.True(TestEnv.WaitFor(() => listener.Frames > 10, 20), "frames: " + listener.Frames);
                 Assert.Equal((1280, 720), (listener.Width, listener.Height));
             }
             finally

@@ -54,12 +54,6 @@ namespace welviza.Tests
             Thread.Sleep(500);
         }
 
-        private static bool WaitFor(Func<bool> done, int seconds)
-        {
-            for (int i = 0; i < seconds * 10 && !done(); i++) Thread.Sleep(100);
-            return done();
-        }
-
         private static NetworkDevice Phone(string ip)
         {
             return new NetworkDevice(new DeviceInfo(ip, DeviceInfo.DeviceType.TYPE_NETWORK, ip, ip, DeviceInfo.DeviceStatus.STATUS_INIT));
@@ -69,7 +63,7 @@ namespace welviza.Tests
         public void ScanFindsThePhone()
         {
             DeviceManager.Refresh(null);
-            Assert.True(WaitFor(() => NetworkScanner.GetAllScanned(false).Any(d => d.Host() == PhoneIP), 15));
+            Assert.True(TestEnv.WaitFor(() => NetworkScanner.GetAllScanned(false).Any(d => d.Host() == PhoneIP), 15));
             var found = NetworkScanner.GetAllScanned(false).First(d => d.Host() == PhoneIP);
             Assert.Equal("phone-standin-1", found.ID());
             Assert.Equal("Test Phone (SM-G973F)", found.devInfo.device);
@@ -82,7 +76,7 @@ namespace welviza.Tests
             DeviceConnector.Instance().Connect(Phone(PhoneIP));
             Assert.Empty(listener.Errors);
             Assert.Equal(1, listener.Successes);
-            Assert.True(WaitFor(() => listener.Frames > 10, 20), "frames: " + listener.Frames);
+            Assert.True(TestEnv.WaitFor(() => listener.Frames > 10, 20), "frames: " + listener.Frames);
             Assert.Equal((1280, 720), (listener.Width, listener.Height));
 
             // the CPU preview shows the frame
@@ -97,7 +91,7 @@ namespace welviza.Tests
             Process.Start("kill", "-USR1 " + Environment.GetEnvironmentVariable("BENCH_PHONE_PID")).WaitForExit();
             Thread.Sleep(1500);
             int before = listener.Frames;
-            Assert.True(WaitFor(() => listener.Frames > before + 10, 20), "no frames after the drop");
+            Assert.True(TestEnv.WaitFor(() => listener.Frames > before + 10, 20), "no frames after the drop");
             Assert.Equal(0, listener.Disconnects);
             string phoneLog = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("BENCH_DIR"), "phone.log"));
             Assert.Contains("received DeviceInfo", phoneLog);
@@ -118,7 +112,7 @@ namespace welviza.Tests
                 {
                     Thread.Sleep(1500);
                     DeviceConnector.Instance().Connect(Phone("10.77.0.3"));
-                    Assert.True(WaitFor(() => listener.Errors.Count > 0, 10));
+                    Assert.True(TestEnv.WaitFor(() => listener.Errors.Count > 0, 10));
                     Assert.Equal(welviza.utils.WTLocale.WarnUpgradePCClient(), listener.Errors[0]);
                     Assert.False(DeviceConnector.Instance().IsConnected());
                 }
@@ -156,11 +150,11 @@ namespace welviza.Tests
             var phone = AndroidDevice.GetDevicesList().Single();
             DeviceConnector.Instance().Connect(phone);
             Assert.Empty(listener.Errors);
-            Assert.True(WaitFor(() => listener.Frames > 10, 20), "frames: " + listener.Frames);
+            Assert.True(TestEnv.WaitFor(() => listener.Frames > 10, 20), "frames: " + listener.Frames);
             string forward = Path.Combine(Environment.GetEnvironmentVariable("BENCH_DIR"), "adb", "forward-1936.pid");
             Assert.True(File.Exists(forward));
             DeviceConnector.Instance().Close();
-            Assert.True(WaitFor(() => !File.Exists(forward), 5), "the forward stays");
+            Assert.True(TestEnv.WaitFor(() => !File.Exists(forward), 5), "the forward stays");
         }
 
         [Fact]

@@ -36,6 +36,15 @@ namespace welviza.Tests
         }
 
         /// <summary>
+        /// Polls done every 100 ms for up to seconds; its last answer.
+        /// </summary>
+        public static bool WaitFor(Func<bool> done, int seconds)
+        {
+            for (int i = 0; i < seconds * 10 && !done(); i++) System.Threading.Thread.Sleep(100);
+            return done();
+        }
+
+        /// <summary>
         /// Runs a command and returns its exit code.
         /// </summary>
         public static int Run(string exe, string args)

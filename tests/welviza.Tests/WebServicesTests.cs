@@ -22,18 +22,12 @@ namespace welviza.Tests
             Assert.True(Directory.Exists(Web), "run on the bench: stubs/bench.sh");
         }
 
-        private static bool WaitFor(Func<bool> done, int seconds)
-        {
-            for (int i = 0; i < seconds * 10 && !done(); i++) Thread.Sleep(100);
-            return done();
-        }
-
         [Fact]
         public void ConfigIsFetchedAndCached()
         {
             ServerConfig config = null;
             VCamServerConfigMgr.Obtain(c => config = c);
-            Assert.True(WaitFor(() => config != null, 20));
+            Assert.True(TestEnv.WaitFor(() => config != null, 20));
             Assert.Equal("https://res-release.configs.example/img/promo.png", config.adpos.icon);
             Assert.Equal("open_web", config.adpos.action);
             string cached = File.ReadAllText(WTUtils.AppDataFile("server_config.json"));
@@ -72,7 +66,7 @@ namespace welviza.Tests
             WTLog.FileLine("a line of the log before the feedback");
             bool? sent = null;
             new Feedback { content = "the preview is dark", contact = "tester@example.org" }.Send(ok => sent = ok);
-            Assert.True(WaitFor(() => sent != null, 30));
+            Assert.True(TestEnv.WaitFor(() => sent != null, 30));
             Assert.True(sent);
             string folder = Directory.GetDirectories(Path.Combine(Web, "feedback")).Last();
             var fields = JObject.Parse(File.ReadAllText(Path.Combine(folder, "fields.json")));
@@ -94,12 +88,12 @@ namespace welviza.Tests
         {
             Settings.RecentUploadDate = "";
             Statistic.Send();
-            Assert.True(WaitFor(() => Uploads("<LAUNCH_SHARE_TOKEN>") == 1, 30));
+            Assert.True(TestEnv.WaitFor(() => Uploads("<LAUNCH_SHARE_TOKEN>") == 1, 30));
             Assert.Equal(1, Uploads("<DAILY_SHARE_TOKEN>"));
             Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), Settings.RecentUploadDate);
 
             Statistic.Send();
-            Assert.True(WaitFor(() => Uploads("<LAUNCH_SHARE_TOKEN>") == 2, 30));
+            Assert.True(TestEnv.WaitFor(() => Uploads("<LAUNCH_SHARE_TOKEN>") == 2, 30));
             Assert.Equal(1, Uploads("<DAILY_SHARE_TOKEN>"));
         }
     }

@@ -21,7 +21,7 @@ namespace welviza.Tests
             try
             {
                 CPUMonitor.Start();
-                for (int i = 0; i < 100 && CPUMonitor.CPUUsage() <= 0; i++) Thread.Sleep(100);
+                TestEnv.WaitFor(() => CPUMonitor.CPUUsage() > 0, 10);
                 Assert.InRange(CPUMonitor.CPUUsage(), 0.1, 100);
             }
             finally
