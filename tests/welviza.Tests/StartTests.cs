@@ -37,13 +37,23 @@ namespace welviza.Tests
         public void StartsOnTheBench()
         {
             string dir = Path.Combine(TestEnv.TempDir, "bench");
-            var info = new ProcessStartInfo("bash", "\"" + Path.Combine(TestEnv.RepoRoot, "stubs", "bench.sh") + "\" welviza") { UseShellExecute = false };
+            var info = new ProcessStartInfo("bash", "\"" + Path.Combine(TestEnv.RepoRoot, "stubs", "bench.sh") + "\" welviza")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
             info.EnvironmentVariables["BENCH_DIR"] = dir;
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables.Remove("MONO_REGISTRY_PATH");
             string log = "";
+            var output = new System.Text.StringBuilder();
             using (var bench = Process.Start(info))
             {
+                bench.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                bench.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+                bench.BeginOutputReadLine();
+                bench.BeginErrorReadLine();
                 try
                 {
                     for (int i = 0; i < 120 && !log.Contains("MainForm show"); i++)
@@ -53,7 +63,7 @@ namespace welviza.Tests
                         log = Directory.Exists(logDir) ? string.Join("", Directory.GetFiles(logDir).Select(File.ReadAllText)) : "";
                     }
                     Thread.Sleep(1000);
-                    Assert.False(bench.HasExited, "the program ended");
+                    Assert.False(bench.HasExited, "the program ended:\n" + output);
                 }
                 finally
                 {
@@ -61,10 +71,11 @@ namespace welviza.Tests
                     bench.WaitForExit();
                 }
             }
-            Assert.Contains("MainForm show", log);
-            Assert.Contains("final driver type: T_720p", log);
-            Assert.DoesNotContain("load pririrex native dll failed", log);
-            Assert.DoesNotContain("camera driver module file lost", log);
+            // the log is shown where a check fails
+            Assert.True(log.Contains("MainForm show"), log + output);
+            Assert.True(log.Contains("final driver type: T_720p"), log);
+            Assert.False(log.Contains("load pririrex native dll failed"), log);
+            Assert.False(log.Contains("camera driver module file lost"), log);
         }
 
         [Fact]
