@@ -68,6 +68,7 @@ openssl x509 -req -in "$web/server.csr" -CA "$web/ca.pem" -CAkey "$web/ca.key" -
 export XDG_CONFIG_HOME="$run/config"
 cert-sync --user "$web/ca.pem" > /dev/null
 cp -r "$here/web/release" "$web/release"
+mcs -nologo -out:"$web/release/welviza-setup.exe" "$here/web/installer.cs"
 WEB_DATA="$web" WEB_RELEASE="$web/release" setsid ip netns exec "$pc" python3 "$here/web/web.py" "$web/server.pem" "$web/server.key" &
 pids+=($!)
 

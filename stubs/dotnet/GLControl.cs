@@ -16,6 +16,7 @@ namespace OpenTK
         private GraphicsContext context;
         private Bitmap shown;
         private bool loaded;
+        private bool painting;
 
         public GLControl()
         {
@@ -52,7 +53,8 @@ namespace OpenTK
         }
 
         /// <summary>
-        /// Takes the picture drawn into the back buffer and shows it.
+        /// Takes the picture drawn into the back buffer and shows it: inside the control's own Paint
+        /// in that same paint, else with a repaint.
         /// </summary>
         public void SwapBuffers()
         {
@@ -68,14 +70,15 @@ namespace OpenTK
             var old = shown;
             shown = bitmap;
             old?.Dispose();
-            base.Invalidate();
+            if (!painting) base.Invalidate();
         }
 
         protected override void OnPaint(PaintEventArgs e)
         {
             if (!loaded) return;
             // The owner draws with GL in its Paint handler and calls SwapBuffers.
-            base.OnPaint(e);
+            painting = true;
+            try { base.OnPaint(e); } finally { painting = false; }
             if (shown != null) e.Graphics.DrawImageUnscaled(shown, 0, 0);
         }
 
