@@ -114,28 +114,33 @@ namespace DotNetVersions
 
                 var op = args[0];
                 var toCompare = args[1];
+                // The registry "Version" string carries a build number (4.7.2 is "4.7.03190"), so the
+                // comparison runs on the short name of the release number, taken as version numbers.
+                var release = ReleaseIntToVersion(Get45PlusDotNetFrameworkVersionInt());
+                var installed = string.IsNullOrEmpty(release) ? value : release;
+                Version installedVersion, versionToCompare;
+                var compared = Version.TryParse(installed, out installedVersion) && Version.TryParse(toCompare, out versionToCompare)
+                    ? installedVersion.CompareTo(versionToCompare)
+                    : installed.CompareTo(toCompare);
                 switch (op)
                 {
                     case ">":
-                        // The comparison is ordinal-by-character string ordering, not numeric:
-                        // "4.7.2" vs "4.8" is negative because '7' < '8', and "4.8" vs "4.8.1" is
-                        // negative because the shorter prefix sorts first.
-                        Console.WriteLine(value.CompareTo(toCompare) > 0);
+                        Console.WriteLine(compared > 0);
                         break;
                     case "<":
-                        Console.WriteLine(value.CompareTo(toCompare) < 0);
+                        Console.WriteLine(compared < 0);
                         break;
                     case ">=":
-                        Console.WriteLine(value.CompareTo(toCompare) >= 0);
+                        Console.WriteLine(compared >= 0);
                         break;
                     case "<=":
-                        Console.WriteLine(value.CompareTo(toCompare) <= 0);
+                        Console.WriteLine(compared <= 0);
                         break;
                     case "==":
-                        Console.WriteLine(value.CompareTo(toCompare) == 0);
+                        Console.WriteLine(compared == 0);
                         break;
                     case "!=":
-                        Console.WriteLine(value.CompareTo(toCompare) != 0);
+                        Console.WriteLine(compared != 0);
                         break;
                     default:
                         Console.WriteLine("Invalid operator");
@@ -192,8 +197,8 @@ namespace DotNetVersions
                     {
                         return "";
                     }
-                    // The registry "Version" string is preferred, so comparisons run against that
-                    // raw text rather than the short names that ReleaseIntToVersion returns.
+                    // The registry "Version" string is preferred for printing; comparisons use the
+                    // short names that ReleaseIntToVersion returns.
                     if (ndpKey.GetValue("Version") != null)
                     {
                         retval = ndpKey.GetValue("Version").ToString();

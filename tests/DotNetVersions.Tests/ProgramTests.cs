@@ -84,7 +84,12 @@ namespace DotNetVersions.Tests
             Assert.Equal((0, "4.8.04084\n"), Run("dotnetframework-versions", "a", "b", "c"));
             Assert.Equal((0, "True\n"), Run("dotnetframework-versions", ">=", "4.8"));
             Assert.Equal((0, "False\n"), Run("dotnetframework-versions", "<", "4.7.2"));
-            Assert.Equal((0, "True\n"), Run("dotnetframework-versions", "!=", "4.8"));
+            Assert.Equal((0, "True\n"), Run("dotnetframework-versions", "==", "4.8"));
+            // Compared as versions of the release, not as the text of the build version.
+            SetKey("4.7.03190", 461814);
+            Assert.Equal((0, "True\n"), Run("dotnetframework-versions", ">=", "4.7.2"));
+            SetKey("4.7.02558", 461308);
+            Assert.Equal((0, "False\n"), Run("dotnetframework-versions", ">=", "4.7.2"));
             Assert.Equal((-1, "Invalid operator\n"), Run("dotnetframework-versions", "=>", "4.8"));
         }
 
