@@ -174,7 +174,8 @@ namespace welviza
         }
 
         public void Start(WTDevice device, bool isReconnect) {
-            if (decodeThread != null) {
+            // A reconnect keeps the running decode thread; Stop would reset what it keeps.
+            if (decodeThread != null && !isReconnect) {
                 WTLog.FileLine("decode thread is not null, stop it first");
                 Stop();
             }

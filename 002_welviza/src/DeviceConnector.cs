@@ -23,6 +23,7 @@ namespace welviza {
         private int PacketCount;
         private readonly DataProcessor dataProcessor;
         private bool isReconnectingFlag;
+        private readonly object reconnectLock = new object();
         private bool pauseFlag;
 
         /// <summary>
@@ -60,7 +61,6 @@ namespace welviza {
         /// </summary>
         /// <param name="device">手机设备</param>
         public void Connect(WTDevice device) {
-            CurSelectedDevice = device;
             if (device == null) {
                 WTLog.FileLine("connect interrupt! device is null");
                 foreach (CommListener listener in Listeners) {
@@ -78,11 +78,9 @@ namespace welviza {
                 }
                 return;
             }
-            // Reset before any reconnect loop can see it, so a previous Close() does not cancel
-            // this session's reconnects.
-            ManualCloseClicked = false;
-
-            // clear old state
+            // clear old state: closed as a manual close, so the old session is torn down on its
+            // own device instead of reconnecting
+            ManualCloseClicked = true;
             if (_iwsClient != null) {
                 _iwsClient?.Close("Manual Close", true);
                 _iwsClient = null;
@@ -91,6 +89,13 @@ namespace welviza {
                 CurSelectedDevice?.RemoveForward();
                 dataProcessor.Stop();
             }
+            if (CurSelectedDevice != null) {
+                CurSelectedDevice.OnError = null;
+            }
+            // Reset before any reconnect loop can see it, so a previous Close() does not cancel
+            // this session's reconnects.
+            ManualCloseClicked = false;
+            CurSelectedDevice = device;
 
             int port = device.TcpForward(1936, 1936);
             // ios error process: auto close when app background
@@ -130,20 +135,23 @@ namespace welviza {
         /// </summary>
         private void OnReconnect(object sender, string reason) {
             // Both the socket close and the iOS device error can request a reconnect for the same
-            // drop; only the first runs. The flag is cleared only in OnConnectSuccess.
-            if (isReconnectingFlag) {
-                WTLog.FileLine("reconnecting, ignore this reconnect");
-                return;
+            // drop, on different threads; only the first runs. The flag is cleared only in
+            // OnConnectSuccess.
+            WTDevice device = CurSelectedDevice;
+            lock (reconnectLock) {
+                if (isReconnectingFlag) {
+                    WTLog.FileLine("reconnecting, ignore this reconnect");
+                    return;
+                }
+                isReconnectingFlag = device != null;
             }
 
             WTLog.FileLine(">>>>>> OnReconnect: " + reason);
-            WTDevice device = CurSelectedDevice;
             if (device == null) {
                 WTLog.FileLine("reconnect interrupt! device is null");
                 OnClientClose(sender, "reconnect interrupt");
                 return;
             }
-            isReconnectingFlag = true;
             _iwsClient?.Close("Reconnect close", false);
             device.RemoveForward();
             // iOS forwards inside the loop on every attempt; Android forwards once here and again
@@ -180,14 +188,15 @@ namespace welviza {
                         continue;
                     }
                 }
-                // A Close() that lands while connecting wins: the new connection is not reported,
-                // and the loop exits on the next check.
+                // A Close() that lands while connecting wins: the new connection is not reported
+                // but closed, and the loop exits on the next check.
                 if (ConnectTo(device.Host(), port, 2000) && !ManualCloseClicked) {
                     WTLog.PAUSE_WRITEFILE = false;
                     WTLog.FileLine(">>>>>> reconnect success!");
                     OnConnectSuccess(true);
                     return true;
                 }
+                _iwsClient?.Close("Reconnect cancel", false);
                 device.RemoveForward();
                 if (!device.IsIOS()) { // android
                     device.TcpForward(1936, 1936);
@@ -225,6 +234,7 @@ namespace welviza {
         /// 连接失败
         /// </summary>
         private void OnConnectFailed(WTDevice device) {
+            device.OnError = null;
             if (_iwsClient != null) {
                 _iwsClient?.Close("Connect failed", false);
                 _iwsClient = null;

@@ -88,11 +88,15 @@ namespace welviza.Tests
                 Assert.Contains(Enumerable.Range(0, 64).Select(i => bitmap.GetPixel(i * 10, 180)), c => c.R + c.G + c.B > 200);
             }
 
+            // no device chosen: the live session stays and still reconnects after a drop
+            DeviceConnector.Instance().Connect(null);
+            Assert.Equal(new[] { welviza.utils.WTLocale.SelectDeviceHintMsg() }, listener.Errors);
             Process.Start("kill", "-USR1 " + Environment.GetEnvironmentVariable("BENCH_PHONE_PID")).WaitForExit();
             Thread.Sleep(1500);
             int before = listener.Frames;
             Assert.True(TestEnv.WaitFor(() => listener.Frames > before + 10, 20), "no frames after the drop");
             Assert.Equal(0, listener.Disconnects);
+            Assert.True(ConnectStatus.ConnectDurationS() > 0, "the reconnect stopped the session's figures");
             string phoneLog = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("BENCH_DIR"), "phone.log"));
             Assert.Contains("received DeviceInfo", phoneLog);
             Assert.Contains("drop requested", phoneLog);
@@ -155,6 +159,14 @@ namespace welviza.Tests
             Assert.True(File.Exists(forward));
             DeviceConnector.Instance().Close();
             Assert.True(TestEnv.WaitFor(() => !File.Exists(forward), 5), "the forward stays");
+
+            // another phone chosen while this one streams: this one's forward goes, the other streams
+            DeviceConnector.Instance().Connect(phone);
+            Assert.True(File.Exists(forward));
+            DeviceConnector.Instance().Connect(Phone(PhoneIP));
+            Assert.True(TestEnv.WaitFor(() => !File.Exists(forward), 5), "the first phone's forward stays");
+            int before = listener.Frames;
+            Assert.True(TestEnv.WaitFor(() => listener.Frames > before + 10, 20), "no frames from the other phone");
         }
 
         [Fact]
