@@ -26,9 +26,9 @@ namespace welviza
                 CheckUpdate update = new CheckUpdate();
                 if (update.Check(silence))
                 {
-                    new MethodInvoker(delegate {
+                    parent.Invoke(new MethodInvoker(delegate {
                         update.ShowUpdateForm(parent);
-                    }).Invoke();
+                    }));
                 }
             }).Start();
         }

@@ -158,7 +158,8 @@ namespace welviza
                 httpWebRequest.Method = "POST";
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded";
                 httpWebRequest.ContentLength = Encoding.UTF8.GetByteCount(data);
-                var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream(), Encoding.GetEncoding("utf-8"));
+                // No byte-order mark: ContentLength counts the data's bytes alone.
+                var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream(), new UTF8Encoding(false));
                 streamWriter.Write(data);
                 streamWriter.Close();
                 var responseStream = ((HttpWebResponse) httpWebRequest.GetResponse()).GetResponseStream();

@@ -103,6 +103,20 @@ namespace welviza.Tests
         }
 
         [Fact]
+        public void ConnectAgainDropsTheOldSocketWithoutNotice()
+        {
+            var client = new welviza.connect.SharpWSClient();
+            int closes = 0;
+            client.OnClose += (s, e) => closes++;
+            Assert.True(client.Connect("ws://" + PhoneIP + ":1936"));
+            Assert.True(client.Connect("ws://" + PhoneIP + ":1936"));
+            Thread.Sleep(1000);
+            Assert.Equal(0, closes);
+            client.Close("done", true);
+            Assert.Equal(1, closes);
+        }
+
+        [Fact]
         public void NewerPhoneAgeGivesTheUpgradeError()
         {
             var info = new ProcessStartInfo("ip", "netns exec " + Environment.GetEnvironmentVariable("BENCH_PHONE_NS") + " python3 "

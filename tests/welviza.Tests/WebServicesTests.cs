@@ -95,6 +95,10 @@ namespace welviza.Tests
             Statistic.Send();
             Assert.True(TestEnv.WaitFor(() => Uploads("<LAUNCH_SHARE_TOKEN>") == 2, 30));
             Assert.Equal(1, Uploads("<DAILY_SHARE_TOKEN>"));
+
+            // a form post arrives whole
+            Assert.Equal("{\"code\":0}", HttpUtils.HttpPost("https://stats.example/space/api/form", "record=a+form+post"));
+            Assert.Equal(1, Uploads("record=a+form+post"));
         }
     }
 }

@@ -52,6 +52,9 @@ namespace welviza.connect
             if (_client != null)
             {
                 WTLog.FileLine("SharpWSClient.Connect, cur connection state illegal, dispose it");
+                _client.OnMessage -= OnClientMsg;
+                _client.OnClose -= OnClientClose;
+                _client.OnError -= OnClientErr;
                 try
                 {
                     _client.Close(); 
