@@ -301,9 +301,9 @@ namespace welviza
             OpenGL.UseProgram(gl_program);
             
             lock (this) {
-                // The managed array is not pinned here, so these addresses are only valid while
-                // the GC does not move it. The lock keeps SetPixels from swapping the buffer
-                // during upload.
+                // The array is pinned while the textures take their copy. The lock keeps
+                // SetPixels from swapping the buffer during upload.
+                GCHandle pinnedPixels = GCHandle.Alloc(pixels, GCHandleType.Pinned);
                 IntPtr YP = Marshal.UnsafeAddrOfPinnedArrayElement(pixels, 0);
                 // U starts after w*h Y bytes, and V starts a quarter plane later, at w*h*5/4. For
                 // 640x480 those offsets are 307200 and 384000.
@@ -326,9 +326,13 @@ namespace welviza
                 OpenGL.BindTexture(OpenGL.GL_TEXTURE_2D, vTextureId);
                 OpenGL.TexImage2D(OpenGL.GL_TEXTURE_2D, 0, OpenGL.GL_LUMINANCE, pixelsWidth / 2, pixelsHeight / 2, 0,
                     OpenGL.GL_LUMINANCE, OpenGL.GL_UNSIGNED_BYTE, VP);
+                pinnedPixels.Free();
             }
 
             UpdateCoords();
+            // GL reads the coordinate arrays at the draw, so they stay pinned until it is done.
+            GCHandle pinnedVertexCoords = GCHandle.Alloc(vertexCoords, GCHandleType.Pinned);
+            GCHandle pinnedFragmentCoords = GCHandle.Alloc(fragmentCoords, GCHandleType.Pinned);
             IntPtr vertexCoordsPtr = Marshal.UnsafeAddrOfPinnedArrayElement(vertexCoords, 0);
             OpenGL.VertexAttribPointer((uint)attr_position, 2, OpenGL.GL_FLOAT, false, 0, vertexCoordsPtr);
             OpenGL.EnableVertexAttribArray((uint)attr_position);
@@ -338,6 +342,8 @@ namespace welviza
             OpenGL.EnableVertexAttribArray((uint)attr_inputTextureCoordinate);
 
             OpenGL.DrawArrays(OpenGL.GL_TRIANGLE_STRIP, 0, 4);
+            pinnedVertexCoords.Free();
+            pinnedFragmentCoords.Free();
         }
     }
 }

@@ -1,5 +1,6 @@
 using OpenTK.Graphics.OpenGL;
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace welviza.opengl
@@ -15,6 +16,12 @@ namespace welviza.opengl
         /// Holds -1 once Release has run, which Use checks before binding.
         /// </summary>
         public int ProgramId { get; private set; }
+
+        /// <summary>
+        /// GL reads an attribute's client array at each draw, so it stays pinned until the
+        /// location gets another array or the program is released.
+        /// </summary>
+        private readonly Dictionary<int, GCHandle> pinnedAttributes = new Dictionary<int, GCHandle>();
 
         public GLProgram(string vertexShader, string fragmentShader)
         {
@@ -82,9 +89,7 @@ namespace welviza.opengl
             GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
             int loc = GL.GetAttribLocation(ProgramId, name);
             GL.EnableVertexAttribArray(loc);
-            // The address is only valid while the array is not moved by the collector; the arrays
-            // used here must stay reachable until the draw call.
-            GL.VertexAttribPointer(loc, size, VertexAttribPointerType.Float, false, stride, Marshal.UnsafeAddrOfPinnedArrayElement(data, offset));
+            GL.VertexAttribPointer(loc, size, VertexAttribPointerType.Float, false, stride, Pin(loc, data, offset));
         }
 
         public void SetAttribute(int location, float[] data)
@@ -97,7 +102,7 @@ namespace welviza.opengl
         public void SetAttribute(int location, int size, int stride, float[] data, int offset)
         {
             GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
-            GL.VertexAttribPointer(location, size, VertexAttribPointerType.Float, false, stride, Marshal.UnsafeAddrOfPinnedArrayElement(data, offset));
+            GL.VertexAttribPointer(location, size, VertexAttribPointerType.Float, false, stride, Pin(location, data, offset));
             GL.EnableVertexAttribArray(location);
         }
 
@@ -120,8 +125,24 @@ namespace welviza.opengl
             GL.DrawArrays(mode, 0, count);
         }
 
+        private IntPtr Pin(int location, float[] data, int offset)
+        {
+            GCHandle old;
+            if (pinnedAttributes.TryGetValue(location, out old))
+            {
+                old.Free();
+            }
+            pinnedAttributes[location] = GCHandle.Alloc(data, GCHandleType.Pinned);
+            return Marshal.UnsafeAddrOfPinnedArrayElement(data, offset);
+        }
+
         public void Release()
         {
+            foreach (GCHandle pinned in pinnedAttributes.Values)
+            {
+                pinned.Free();
+            }
+            pinnedAttributes.Clear();
             if (ProgramId != -1)
             {
                 GL.DeleteProgram(ProgramId);

@@ -71,11 +71,14 @@ namespace welviza.opengl
         /// </summary>
         public void UpdateTexture(byte[] data, int offset)
         {
+            // Pinned while GL copies it.
+            GCHandle pinned = GCHandle.Alloc(data, GCHandleType.Pinned);
             System.IntPtr dataPtr = Marshal.UnsafeAddrOfPinnedArrayElement(data, offset);
             GL.BindTexture(TextureTarget.Texture2D, texId);
             // Uses the default unpack alignment of 4, so rows whose byte width is not a multiple
             // of 4 would be read skewed.
             GL.TexSubImage2D(TextureTarget.Texture2D, 0, 0, 0, width, height, texParams.outFormat, PixelType.UnsignedByte, dataPtr);
+            pinned.Free();
             GL.BindTexture(TextureTarget.Texture2D, 0);
         }
 
