@@ -91,6 +91,7 @@ namespace welviza
             {
                 return this.localPort;
             }
+            exceptionHappened = false;
 
             //初始化开启与真实设备连接的桥接线程
             if (!devHandler.Prepare())
@@ -116,7 +117,7 @@ namespace welviza
                 localPort = -1;
             }
 
-            // On any failure no listening socket stays open.
+            // On any failure no listening socket stays open, and the prepared device is closed.
             if (localPort <= 0)
             {
                 try
@@ -129,6 +130,7 @@ namespace welviza
                 }
 
                 tcpSocket = null;
+                devHandler.Close();
             }
 
             return localPort;
@@ -270,7 +272,8 @@ namespace welviza
                 //read 阻塞
                 if (devHandler.Receive(ref input) != 0)
                 {
-                    exceptionHappened = true;
+                    // A read ended by the client's side closing the device is no error.
+                    exceptionHappened = exceptionHappened || IsServerRunning;
                     WTLog.FileLine("IOSDeviceHandler receive error! end bridge");
                     return;
                 }
@@ -290,7 +293,8 @@ namespace welviza
             var t1 = new Thread(() =>
             {
                 // Whichever direction ends first clears IsServerRunning and closes the socket,
-                // which stops the other's blocking call, so both threads exit.
+                // which stops the other's blocking call, so both threads exit. The client's end
+                // also closes the device, whose read would otherwise wait for data.
                 try
                 {
                     ReceiveBridge(socket);
@@ -309,6 +313,7 @@ namespace welviza
                 {
                     //ignored
                 }
+                devHandler.Close();
             });
 
             //发送摄像头数据线程

@@ -73,6 +73,25 @@ namespace welviza.Tests
             }
         }
 
+        [Fact]
+        public void BridgeEndsWhenItsClientLeavesWithoutData()
+        {
+            var bridge = new IOSWSBridge(IOSDevice.GetDevicesList(3).Single().ID(), 1936, null);
+            int port = bridge.Start(27100);
+            Assert.True(port > 0);
+            try
+            {
+                new System.Net.Sockets.TcpClient("127.0.0.1", port).Close();
+                Thread.Sleep(1000);
+                // the bridge has closed its listening port once its one client is done
+                Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", port));
+            }
+            finally
+            {
+                bridge.Stop();
+            }
+        }
+
         private static void Store(string json)
         {
             string file = Path.Combine(TestEnv.TempDir, "pnputil-" + Guid.NewGuid().ToString("N") + ".json");
