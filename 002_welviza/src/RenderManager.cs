@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Runtime.ExceptionServices;
+using System.Threading;
 using System.Windows.Forms;
 using OpenTK;
 using welviza.comps;
@@ -164,9 +165,9 @@ namespace welviza
                     }
                     return;
                 }
-                pendingInvokeCount++;
+                Interlocked.Increment(ref pendingInvokeCount);
                 displayView.BeginInvoke(new Action(delegate {
-                    pendingInvokeCount--;
+                    Interlocked.Decrement(ref pendingInvokeCount);
                     glControl?.Invalidate();
                     cpuDisplayview?.Invalidate();
                     displayView.OnFrameRendered(index, width, height);
@@ -216,8 +217,8 @@ namespace welviza
             Texture2D yuv_tex;
             if (yuvData != null)
             {
-                yuvFb.Create(yuvWidth, yuvHeight);
                 lock (renderLocker) {
+                    yuvFb.Create(yuvWidth, yuvHeight);
                     yuvFilter.Draw(yuvData, yuvWidth, yuvHeight, yuvFb);
                 }
                 var yuv_tex_ = yuvFb.Tex();
@@ -298,19 +299,20 @@ namespace welviza
         private bool flipFlag;
         private float[] screenVertexCoords;
         private bool verticalFlag;
+        private Size screenSize;
 
         /// <summary>
         /// Coordinates are cached and rebuilt only when a coordinate array is missing or the
-        /// orientation or flip setting has changed.
+        /// orientation, flip setting or control size has changed.
         /// </summary>
         private void UpdateScreenTexCoords()
         {
-            // A control resize alone does not rebuild the coordinates; the aspect fit uses the
-            // control size from the last rebuild.
             if (screenTexCoords == null || screenVertexCoords == null
                 || verticalFlag != Settings.VerticalScreenSwitch
-                || flipFlag != Settings.FlipSwitch)
+                || flipFlag != Settings.FlipSwitch
+                || screenSize != glControl.Size)
             {
+                screenSize = glControl.Size;
                 verticalFlag = Settings.VerticalScreenSwitch;
                 flipFlag = Settings.FlipSwitch;
 
@@ -337,6 +339,8 @@ namespace welviza
             texFilter?.Release();
             yuvFb.Release();
             halfFb.Release();
+            sharpenFilter?.Release();
+            sharpenFb.Release();
         }
     }
 
@@ -535,8 +539,10 @@ namespace welviza
                 // Insets the hint text by 5px from the top-left of its background.
                 rect.X += 5; rect.Y += 5;
                 rect.Width -= 5; rect.Height -= 5;
-                canvas.DrawString(StatusTipFloatLabel.Text, StatusTipFloatLabel.Font,
-                    new SolidBrush(StatusTipFloatLabel.ForeColor), rect);
+                using (var brush = new SolidBrush(StatusTipFloatLabel.ForeColor))
+                {
+                    canvas.DrawString(StatusTipFloatLabel.Text, StatusTipFloatLabel.Font, brush, rect);
+                }
             }
 
             return dstBitmap;

@@ -39,6 +39,11 @@ namespace welviza.opengl
             this.sharpness = sharpness;
         }
 
+        public void Release()
+        {
+            program.Release();
+        }
+
         public bool Draw(Framebuffer outFb = null)
         {
             // Draws the full quad given by GLUtils' default coordinates.
