@@ -293,7 +293,7 @@ namespace welviza
                     if (singleService.Status == ServiceControllerStatus.Stopped)
                     {
                         singleService.Start();
-                        while (singleService.Status == ServiceControllerStatus.Stopped && (timeoutSecs--) > 0)
+                        while (singleService.Status != ServiceControllerStatus.Running && (timeoutSecs--) > 0)
                         {
                             Thread.Sleep(1000);
                             singleService.Refresh();
@@ -399,7 +399,7 @@ namespace welviza
             byte[] result = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(str2)); //加密
             for (int i = 0; i < result.Length; i++)
             {
-                pwd = pwd + result[i].ToString("X");
+                pwd = pwd + result[i].ToString("X2");
             }
             return pwd;
         }

@@ -32,6 +32,8 @@ namespace welviza.Tests
             Assert.Equal("open_web", config.adpos.action);
             string cached = File.ReadAllText(WTUtils.AppDataFile("server_config.json"));
             Assert.Contains("promo.png", cached);
+            // the promo image is cached under the MD5 of its URL, two hex digits a byte
+            Assert.EndsWith("21FD96FFDFDC832A330F96E02B74F434", HttpUtils.GetImage(config.adpos.icon + "?v=1"));
         }
 
         [Fact]
