@@ -79,6 +79,21 @@ namespace welviza.Tests
             Assert.Contains("a line of the log before the feedback", log);
         }
 
+        [Fact]
+        public void StatisticsCollectEachFrameOverTheSavedRecord()
+        {
+            string file = WTUtils.AppDataFile("statistic.json");
+            File.WriteAllText(file, "{\"liveApps\":\"OBS\"}");
+            typeof(Statistic).GetField("_statInfo", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ConnectStatus.ConnectStarted(null);
+            Statistic.OnConnectting();
+            Thread.Sleep(1100);
+            for (int i = 1; i < 1200; i++) Statistic.OnConnectting();
+            var saved = JObject.Parse(File.ReadAllText(file));
+            Assert.Equal("OBS", (string)saved["liveApps"]);
+            Assert.Equal(1, (long)saved["connectDurationS"]);
+        }
+
         private static int Uploads(string token)
         {
             string stats = Path.Combine(Web, "stats");

@@ -62,7 +62,6 @@ namespace welviza.analysis
                 {
                     _statInfo = new StatInfo();
                 }
-                _statInfo = new StatInfo();
             }
 
             return _statInfo;
@@ -150,9 +149,9 @@ namespace welviza.analysis
 
             if (frameCount % 1200 == 0)
             {
-                // Stored as the difference of two CurTimeMs readings, updated every 1200 frames
+                // Stored in seconds from two CurTimeMs readings, updated every 1200 frames
                 // (about 40 s at 30 fps).
-                GetStatInfo().connectDurationS = WTUtils.CurTimeMs() - startPts;
+                GetStatInfo().connectDurationS = (WTUtils.CurTimeMs() - startPts) / 1000;
                 Update();
             }
 
@@ -255,9 +254,12 @@ namespace welviza.analysis
             if ("true" == install_flag)
             {
                 // The flag is cleared as soon as it is seen, so it forces at most one upload, and
-                // only when last_version is empty or compares lower than the running version.
+                // only when last_version is empty or a lower version than the running one.
                 RegUtils.WritePririrex("install_flag", "false");
-                if (string.IsNullOrEmpty(lastVersion) || lastVersion.CompareTo(System.Windows.Forms.Application.ProductVersion) < 0)
+                Version last;
+                if (string.IsNullOrEmpty(lastVersion) || (Version.TryParse(lastVersion, out last)
+                    ? last < new Version(System.Windows.Forms.Application.ProductVersion)
+                    : lastVersion.CompareTo(System.Windows.Forms.Application.ProductVersion) < 0))
                 {
                     WTLog.FileLine("new version installed, need upload");
                     needUpload = true;
@@ -338,17 +340,19 @@ namespace welviza.analysis
             try
             {
                 //发送请求
-                Stream writer = request.GetRequestStream();
-                writer.Write(requestBytes, 0, requestBytes.Length);
-                writer.Close();
+                using (Stream writer = request.GetRequestStream())
+                {
+                    writer.Write(requestBytes, 0, requestBytes.Length);
+                }
 
                 //读取响应
                 //获取响应体
-                Stream stream = request.GetResponse().GetResponseStream();
-                StreamReader reader = new StreamReader(stream, Encoding.GetEncoding("utf-8"));
-                string responseText = reader.ReadToEnd();
-                reader.Close();
-                stream.Close();
+                string responseText;
+                using (WebResponse response = request.GetResponse())
+                using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8")))
+                {
+                    responseText = reader.ReadToEnd();
+                }
 
                 JObject jsonObj = JObject.Parse(responseText);
                 if (jsonObj == null)
