@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using welviza.connect;
 using welviza.utils;
@@ -112,6 +113,23 @@ namespace welviza.Tests
             YuvUtils.I420Resize(big, 4, 4, small, 2, 2, FilterMode.Box);
             // each target pixel is the mean of the block under it, in each plane
             Assert.Equal(new byte[] { 35, 55, 3, 5, 103, 203 }, small);
+        }
+
+        [Fact]
+        public void CpuPreviewFitsTheFrameToTheControl()
+        {
+            // 1280x720 frame whose top quarter is white, shown in a wider 800x360 view
+            var yuv = new byte[1280 * 720 * 3 / 2];
+            for (int i = 0; i < yuv.Length; i++) yuv[i] = (byte)(i < 1280 * 180 ? 235 : i < 1280 * 720 ? 16 : 128);
+            using (var view = new welviza.comps.MyImageView { Size = new Size(800, 360) })
+            using (var bitmap = new Bitmap(800, 360))
+            {
+                view.SetImage(new Bitmap(4, 4));   // before any frame
+                view.SetYuvImage(yuv, 1280, 720);
+                view.DrawToBitmap(bitmap, new Rectangle(0, 0, 800, 360));
+                // the frame keeps its aspect at the control's height: a quarter of 360 rows is white
+                Assert.InRange(Enumerable.Range(0, 360).Count(y => bitmap.GetPixel(400, y).G > 200), 88, 92);
+            }
         }
     }
 }

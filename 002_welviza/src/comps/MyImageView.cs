@@ -100,10 +100,11 @@ namespace welviza.comps
             {
                 if (_displayBmp == null || _displayBmp.Width != bmp.Width || _displayBmp.Height != bmp.Height)
                 {
+                    _displayBmp?.Dispose();
                     _displayBmp =
                         new Bitmap(bmp.Width, bmp.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                     _cpyGraphics?.Dispose();
-                    _cpyGraphics = Graphics.FromImage(_bitmap); //Graphics显存CopyFrom
+                    _cpyGraphics = Graphics.FromImage(_displayBmp); //Graphics显存CopyFrom
                     _cpyGraphics.CompositingMode = CompositingMode.SourceCopy;
                     _cpyGraphics.InterpolationMode = InterpolationMode.NearestNeighbor;
                 }
@@ -133,7 +134,7 @@ namespace welviza.comps
                     // with no division. When the bitmap is wider than the control, the width fills
                     // and the height scales: 960x540 in 800x600 gives 800x450.
                     int dw = this.Width;
-                    int dh = _bitmap.Height;
+                    int dh = this.Height;
                     if (_bitmap.Width * this.Height > _bitmap.Height * this.Width)
                     {
                         dh = _bitmap.Height * this.Width / _bitmap.Width;
@@ -198,6 +199,12 @@ namespace welviza.comps
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                _cpyGraphics?.Dispose();
+                _displayBmp?.Dispose();
+                _bitmap?.Dispose();
             }
             base.Dispose(disposing);
         }
