@@ -117,7 +117,16 @@ namespace welviza.Tests
         public void SwitchesTheCameraDriver()
         {
             WTNative.SetDriverType(DriverType.T_720p);
-            Assert.True(WTNative.DriverFileIsOk());
+            string folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = TestEnv.TempDir;   // started from another folder, as at login
+            try
+            {
+                Assert.True(WTNative.DriverFileIsOk());
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+            }
             Assert.True(WTNative.ResignCurDriver());
             Assert.Equal(new Size(1280, 720), CamSizeReadAnew());
             Assert.True(WTNative.SwitchDriver(DriverType.T_1080p));

@@ -78,7 +78,7 @@ namespace welviza.driver
         {
             foreach (var x in Files())
             {
-                if (!System.IO.File.Exists(x))
+                if (!System.IO.File.Exists(WTUtils.AppInstalledFilePath(x)))
                 {
                     WTLog.FileLine(x + " not exits!");
                     return false;
@@ -137,12 +137,14 @@ namespace welviza.driver
                 args = $"/u /s \"{file}\"";
             // Process.Start can throw, for example when the executable cannot be launched, and
             // that exception is not caught here.
-            var p = System.Diagnostics.Process.Start("regsvr32.exe", args);
-            p.WaitForExit();
-            if (p.ExitCode != 0)
+            using (var p = System.Diagnostics.Process.Start("regsvr32.exe", args))
             {
-                WTLog.FileLine("regsvr32 " + args + " failed! exit code: " + p.ExitCode);
-                return false;
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                {
+                    WTLog.FileLine("regsvr32 " + args + " failed! exit code: " + p.ExitCode);
+                    return false;
+                }
             }
             return true;
         }
