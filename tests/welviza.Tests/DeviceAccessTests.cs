@@ -53,6 +53,13 @@ namespace welviza.Tests
             Assert.Equal("oem0.inf", old.DriverPublishedName);
             Assert.Equal("Google, Inc.", old.DriverPkgProvider);
             Assert.Equal("Android Device", old.DriverClass);
+
+            string devices = "Microsoft PnP Utility\r\n\r\nInstance ID:                USB\\VID_05AC&PID_12A8\\1\r\n"
+                + "Device Description:         Apple Mobile Device USB Composite Device\r\nClass Name:                 USB\r\n"
+                + "Class GUID:                 {36fc9e60-c465-11cf-8056-444553540000}\r\nManufacturer Name:          Apple, Inc.\r\n"
+                + "Status:                     Started\r\nDriver Name:                oem3.inf\r\n\r\n";
+            var device = welviza.pc.WTPnpUtil.ParseDeviceEntries(devices).Single();
+            Assert.Equal("oem3.inf", device.DriverName);
         }
 
         [Fact]

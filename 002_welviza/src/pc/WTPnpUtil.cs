@@ -190,14 +190,13 @@ namespace welviza.pc
         }
 
         /// <summary>
-        /// Device blocks are separated by blank lines. Splitting on both '\r' and '\n' also
-        /// produces an empty item inside every CRLF. That item acts as a separator too, but it is
-        /// harmless: the entry in progress is either complete already or reset while still empty.
+        /// Device blocks are separated by blank lines. Lines end with CRLF or LF; the CR is dropped
+        /// before splitting, so only a real blank line ends a block.
         /// </summary>
         public static List<DriverDeviceEntry> ParseDeviceEntries(string output)
         {
             var deviceEntries = new List<DriverDeviceEntry>();
-            var lines = output.Split("\r\n".ToCharArray());
+            var lines = output.Replace("\r", "").Split('\n');
             DriverDeviceEntry deviceEntry = new DriverDeviceEntry();
             foreach (var line in lines)
             {

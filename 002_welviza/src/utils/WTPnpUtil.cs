@@ -124,7 +124,7 @@ namespace welviza.utils
         {
             List<DriverDeviceEntry> results = new List<DriverDeviceEntry>();
 
-            string[] lines = output.Split("\r\n".ToCharArray());
+            string[] lines = output.Replace("\r", "").Split('\n');
             DriverDeviceEntry entry = new DriverDeviceEntry();
             foreach (string lineBefore in lines)
             {
