@@ -169,18 +169,32 @@ namespace welviza
                             foreach (IPAddress address in NetUtils.GetAllLocalIPAddress())
                             {
                                 IPEndPoint endpoint = new IPEndPoint(address, 1935);
-                                scanClients.Add(new UdpClient(endpoint));
+                                try
+                                {
+                                    scanClients.Add(new UdpClient(endpoint));
+                                }
+                                catch (Exception e)
+                                {
+                                    WTLog.FileLine("scan bind " + endpoint + " failed: " + e.Message);
+                                }
                             }
                         }
 
                         // send & recieve
                         foreach (UdpClient client in scanClients)
                         {
-                            client.Send(pingBytes, pingBytes.Length, BROADCAST);
-                            // Reads at most one waiting reply per client per round; replies
-                            // arriving later are read on the next pass.
-                            if (client.Available > 0)
-                                RecieveMsg(client);
+                            try
+                            {
+                                client.Send(pingBytes, pingBytes.Length, BROADCAST);
+                                // Reads at most one waiting reply per client per round; replies
+                                // arriving later are read on the next pass.
+                                if (client.Available > 0)
+                                    RecieveMsg(client);
+                            }
+                            catch (Exception e)
+                            {
+                                WTLog.FileLine("scan send failed: " + e.Message);
+                            }
                         }
 
                         // clear all sockets
@@ -191,7 +205,10 @@ namespace welviza
                             scanClients.Clear();
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception e)
+                    {
+                        WTLog.FileLine("scan network devices failed: " + e);
+                    }
 
                     lock (PONG_FLAG)
                     {

@@ -49,8 +49,8 @@ namespace welviza.opengl
         };
 
         /// <summary>
-        /// Works on the corner order, not the values; when both flags are set, only the horizontal
-        /// swap applies, since it reads from the input array.
+        /// Works on the corner order, not the values: flipV swaps the bottom and top corners,
+        /// flipH the left and right ones, after flipV when both are set.
         /// </summary>
         public static float[] FlipCoords(float[] coords, bool flipV, bool flipH)
         {
@@ -67,11 +67,12 @@ namespace welviza.opengl
             }
             if (flipH)
             {
+                float[] src = newCoords;
                 newCoords = new float[]{
-                    coords[6], coords[7], //0
-                    coords[4], coords[5], //1
-                    coords[2], coords[3], //2
-                    coords[0], coords[1]  //3
+                    src[2], src[3], //0
+                    src[0], src[1], //1
+                    src[6], src[7], //2
+                    src[4], src[5]  //3
                 };
             }
             return newCoords;
@@ -164,16 +165,14 @@ namespace welviza.opengl
         public static void Viewport(int w, int h, Color clearColor)
         {
             GL.Viewport(0, 0, w, h);
-            // Clears with the colour already set, so the new colour only takes effect on the next
-            // clear.
-            GL.Clear(ClearBufferMask.ColorBufferBit);
             GL.ClearColor(clearColor);
+            GL.Clear(ClearBufferMask.ColorBufferBit);
         }
 
         public static void ClearColor(Color col)
         {
-            GL.Clear(ClearBufferMask.ColorBufferBit);
             GL.ClearColor(col);
+            GL.Clear(ClearBufferMask.ColorBufferBit);
         }
     }
 }

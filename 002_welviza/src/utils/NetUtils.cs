@@ -80,12 +80,14 @@ namespace welviza.utils
                 foreach (GatewayIPAddressInformation g in ipp.GatewayAddresses)
                 {
                     gateway = g.Address.ToString();
-                    // Each gateway overwrites the last, so the result is decided by the last
-                    // gateway listed; an earlier reachable gateway is lost if a later one fails.
-                    // Each ping waits at most 100 ms.
+                    // The first usable gateway listed is kept. Each ping waits at most 100 ms.
                     if (!IsRightIPv4(gateway) || (checkPing && ping.Send(gateway, 100).Status != IPStatus.Success))
                     {
                         gateway = "";
+                    }
+                    else
+                    {
+                        break;
                     }
                 }
                 // An adapter without both an IPv4 address and a usable gateway is left out.
@@ -94,6 +96,7 @@ namespace welviza.utils
                     result.Add(new NetInterface(ni, ip, gateway));
                 }
             }
+            ping.Dispose();
             return result;
         }
 
