@@ -55,7 +55,6 @@ namespace welviza
 
         public void Connect(WTDevice device)
         {
-            CurSelectedDevice = device;
             if (device == null)
             {
                 WTLog.FileLine("connect interrupt! device is null");
@@ -78,8 +77,9 @@ namespace welviza
             }
 
             // Any earlier connection and its port forward are torn down before a new forward is
-            // set up.
+            // set up, and only then is the new device taken.
             Close();
+            CurSelectedDevice = device;
             WTLog.FileLine("start tcp forward");
             if (!device.TcpForward())
             {

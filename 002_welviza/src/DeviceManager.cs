@@ -41,16 +41,22 @@ namespace welviza
         // Register a device listener
         public static void Register(DeviceListener listener)
         {
-            if (!DeviceListeners.Contains(listener))
+            lock (DeviceListeners)
             {
-                DeviceListeners.Add(listener);
+                if (!DeviceListeners.Contains(listener))
+                {
+                    DeviceListeners.Add(listener);
+                }
             }
         }
 
         // Unregister a device listener
         public static void UnRegister(DeviceListener listener)
         {
-            DeviceListeners.Remove(listener);
+            lock (DeviceListeners)
+            {
+                DeviceListeners.Remove(listener);
+            }
         }
 
         // A flag indicating whether the device lists have been initialized
@@ -123,9 +129,14 @@ namespace welviza
 
             // Invoke on a MethodInvoker runs on this same background thread, so listeners are
             // called off the UI thread.
+            DeviceListener[] listeners;
+            lock (DeviceListeners)
+            {
+                listeners = DeviceListeners.ToArray();
+            }
             new MethodInvoker(() =>
             {
-                foreach (DeviceListener listener in DeviceListeners)
+                foreach (DeviceListener listener in listeners)
                 {
                     listener.OnGetDeviceList(devices);
                 }
@@ -200,7 +211,12 @@ namespace welviza
                 return;
 
             List<WTDevice> devices = GetAllDevices();
-            foreach (DeviceListener listener in DeviceListeners)
+            DeviceListener[] listeners;
+            lock (DeviceListeners)
+            {
+                listeners = DeviceListeners.ToArray();
+            }
+            foreach (DeviceListener listener in listeners)
             {
                 listener.OnGetDeviceList(devices);
             }

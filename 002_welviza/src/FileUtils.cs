@@ -15,14 +15,14 @@ namespace welviza
             string text = "";
             try
             {
-                var sr = new StreamReader(path, Encoding.UTF8);
-                string line;
-                while ((line = sr.ReadLine()) != null)
+                using (var sr = new StreamReader(path, Encoding.UTF8))
                 {
-                    text += line + "\n";
+                    string line;
+                    while ((line = sr.ReadLine()) != null)
+                    {
+                        text += line + "\n";
+                    }
                 }
-
-                sr.Close();
                 // Removes the "\n" added after the last line, e.g. "a\r\nb\r\n" becomes "a\nb".
                 text = text.Substring(0, text.Length - 1);
             }
@@ -40,12 +40,12 @@ namespace welviza
             {
                 // FileMode.Create truncates an existing file. Errors are only logged, so callers
                 // can't tell whether the write happened.
-                var fs = new FileStream(path, FileMode.Create);
-                var sw = new StreamWriter(fs, Encoding.UTF8);
-                sw.Write(text);
-                sw.Flush();
-                sw.Close();
-                fs.Close();
+                using (var fs = new FileStream(path, FileMode.Create))
+                using (var sw = new StreamWriter(fs, Encoding.UTF8))
+                {
+                    sw.Write(text);
+                    sw.Flush();
+                }
             }
             catch (Exception e)
             {
@@ -57,19 +57,18 @@ namespace welviza
         {
             try
             {
-                var fs = new FileStream(fileName, FileMode.Create);
-                var bw = new BinaryWriter(fs);
-                var buffer = new byte[1024];
-                int len;
-                // Copies until Read returns 0, so the source stream must end.
-                do
+                using (var fs = new FileStream(fileName, FileMode.Create))
+                using (var bw = new BinaryWriter(fs))
                 {
-                    len = stream.Read(buffer, 0, buffer.Length);
-                    if (len > 0) bw.Write(buffer, 0, len);
-                } while (len > 0);
-
-                bw.Close();
-                fs.Close();
+                    var buffer = new byte[1024];
+                    int len;
+                    // Copies until Read returns 0, so the source stream must end.
+                    do
+                    {
+                        len = stream.Read(buffer, 0, buffer.Length);
+                        if (len > 0) bw.Write(buffer, 0, len);
+                    } while (len > 0);
+                }
             }
             catch (Exception e)
             {

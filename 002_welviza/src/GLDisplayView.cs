@@ -176,6 +176,7 @@ namespace welviza
             
             if (isopengl)
             {
+                OverlayLayout.Parent = this;
                 dv.BringToFront();
             }
             else

@@ -48,7 +48,7 @@ namespace welviza
 					previewGraphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
 					previewGraphics.CompositingQuality = CompositingQuality.HighQuality;
 				}
-				frameGraphics.FillRectangle(new SolidBrush(Color.Black), new Rectangle(0, 0, 640, 480));
+				frameGraphics.FillRectangle(Brushes.Black, new Rectangle(0, 0, 640, 480));
 				if (settings.vertical_screen_switch)
 				{
 					// 691200 = 640 * 360 * 3 bytes of 24-bit RGB.

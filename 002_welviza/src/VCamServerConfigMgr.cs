@@ -23,15 +23,20 @@ namespace welviza
         /// </summary>
         public static void Obtain(System.Action<ServerConfig> callback)
         {
-            if (__serverIsLoaded)
+            // Shares the lock with the end of the fetch, so a callback is either stored before
+            // the fetch reads it or sees the loaded flag.
+            lock (FILENAME)
             {
-                if (callback != null)
-                    callback(Config());
-            }
-            else
-            {
-                __callback = callback;
-                Load();
+                if (__serverIsLoaded)
+                {
+                    if (callback != null)
+                        callback(Config());
+                }
+                else
+                {
+                    __callback = callback;
+                    Load();
+                }
             }
         }
 
@@ -69,8 +74,13 @@ namespace welviza
 
                 // Set even when the fetch fails, so later Obtain calls return the cached config
                 // right away.
-                __serverIsLoaded = true;
-                __callback?.Invoke(Config());
+                System.Action<ServerConfig> loadedCallback;
+                lock (FILENAME)
+                {
+                    __serverIsLoaded = true;
+                    loadedCallback = __callback;
+                }
+                loadedCallback?.Invoke(Config());
             });
         }
 

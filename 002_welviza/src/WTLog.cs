@@ -27,7 +27,7 @@ namespace welviza
                     {
                         this.fileStream.WriteByte(10);
                     }
-                    this.fileStream.FlushAsync();
+                    this.fileStream.Flush();
                 }
                 catch (System.Exception e)
                 {
@@ -78,11 +78,14 @@ namespace welviza
 
         public static LogFile GetLogFile()
         {
-            if (curLogFile == null)
+            lock (otherLogFiles)
             {
-                curLogFile = NewLogFile();
+                if (curLogFile == null)
+                {
+                    curLogFile = NewLogFile();
+                }
+                return curLogFile;
             }
-            return curLogFile;
         }
 
         private static LogFile NewLogFile()

@@ -303,7 +303,7 @@ namespace welviza.analysis
             try
             {
                 System.IO.FileInfo fileInfo = new System.IO.FileInfo(WTUtils.AppInstalledFilePath("install.log"));
-                installTimeMs = WTUtils.TimeMs(fileInfo.LastWriteTimeUtc);
+                installTimeMs = fileInfo.Exists ? WTUtils.TimeMs(fileInfo.LastWriteTimeUtc) : WTUtils.CurTimeMs();
             }
             catch (Exception e)
             {

@@ -111,18 +111,20 @@ namespace welviza.driver
         /// </summary>
         private static Size? GetPririrexCamSizeFromRegistry(RegistryKey rootKey, string subkeystr)
         {
-            var key = rootKey.OpenSubKey(subkeystr);
-            if (key != null)
+            using (var key = rootKey.OpenSubKey(subkeystr))
             {
-                var v = key.GetValue("") as string;
-                WTLog.FileLine("GetPririrexCamSize from registry(" + subkeystr + "): " + v);
-                if (!string.IsNullOrEmpty(v))
+                if (key != null)
                 {
-                    // 720p is tested first, so a path containing both tags gives 1280x720.
-                    if (v.Contains("720p"))
-                        return new Size(1280, 720);
-                    else if (v.Contains("1080p"))
-                        return new Size(1920, 1080);
+                    var v = key.GetValue("") as string;
+                    WTLog.FileLine("GetPririrexCamSize from registry(" + subkeystr + "): " + v);
+                    if (!string.IsNullOrEmpty(v))
+                    {
+                        // 720p is tested first, so a path containing both tags gives 1280x720.
+                        if (v.Contains("720p"))
+                            return new Size(1280, 720);
+                        else if (v.Contains("1080p"))
+                            return new Size(1920, 1080);
+                    }
                 }
             }
             return null;

@@ -115,9 +115,11 @@ namespace welviza.opencv
         /// </summary>
         public static Size GetCamSize(int index)
         {
-            // The OpenCamera result is not checked, so a camera that fails to open gives whatever
-            // the property reads return, cast to int.
-            OpenCamera(index);
+            // A camera that fails to open gives an empty size.
+            if (!OpenCamera(index))
+            {
+                return Size.Empty;
+            }
             // The double property value is truncated to int, so 1280.0 becomes 1280.
             int w = (int)GetCamProperty((int)VideoCaptureProperties.CAP_PROP_FRAME_WIDTH);
             int h = (int)GetCamProperty((int)VideoCaptureProperties.CAP_PROP_FRAME_HEIGHT);

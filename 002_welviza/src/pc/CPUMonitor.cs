@@ -14,6 +14,11 @@ namespace welviza.pc
         private static bool monitoring;
         private static double cpuUsageValue;
         private static CMDProcess cmdProcess;
+        /// <summary>
+        /// Counts the Starts, so a sampler left from before a quick Stop and Start ends.
+        /// </summary>
+        private static int samplerCount;
+        private static readonly object startLock = new object();
 
         /// <summary>
         /// Returns -1 while stopped, and 0 until the first sample has been parsed.
@@ -32,11 +37,16 @@ namespace welviza.pc
         /// </summary>
         public static void Start()
         {
-            if (monitoring)
+            int sampler;
+            lock (startLock)
             {
-                return;
+                if (monitoring)
+                {
+                    return;
+                }
+                monitoring = true;
+                sampler = ++samplerCount;
             }
-            monitoring = true;
             WTLog.FileLine("CPUMonitor Start");
             WTUtils.RunAsync(() =>
             {
@@ -50,7 +60,7 @@ namespace welviza.pc
                 cmdProcess.WriteLine("\"C:\\Windows\\System32\\typeperf.exe\" \"\\Processor Information(_Total)\\% Processor Utility\"");
                 CMD.EnableWow64FSRedirection(true);
                 WTLog.FileLine("CPUMonitor Started success");
-                while (monitoring)
+                while (monitoring && sampler == samplerCount)
                 {
                     //读取终端输出
                     var content = cmdProcess.ReadLine(2000);

@@ -23,8 +23,7 @@ namespace welviza.pc
         }
 
         /// <summary>
-        /// The try wraps the whole loop, so one process that fails to die stops the rest from being
-        /// killed.
+        /// A process that fails to die is logged and the rest are still killed.
         /// </summary>
         public static void KillProcessesByName(string name)
         {
@@ -37,8 +36,15 @@ namespace welviza.pc
                 }
                 processes.ToList().ForEach(p =>
                 {
-                    p.Kill();
-                    WTLog.FileLine("kill process(" + name + "): " + p.Id);
+                    try
+                    {
+                        p.Kill();
+                        WTLog.FileLine("kill process(" + name + "): " + p.Id);
+                    }
+                    catch (Exception e)
+                    {
+                        WTLog.FileLine("kill process(" + name + "): " + p.Id + " failed: " + e.Message);
+                    }
                 });
             }
             catch (Exception e) { }

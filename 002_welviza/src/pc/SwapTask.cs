@@ -177,7 +177,8 @@ namespace welviza.pc
                 // 查找正在使用摄像头的进程
                 try
                 {
-                    if (pro.ProcessName.Contains("welviza.exe") || pro.ProcessName.Contains("adb.exe"))
+                    // ProcessName carries no extension.
+                    if (pro.ProcessName.Contains("welviza") || pro.ProcessName.Contains("adb"))
                     {
                         continue;
                     }

@@ -115,8 +115,14 @@ namespace welviza.pc
             x86.Join(5000);
             x64.Join(5000);
 
+            // A tool that outlives its Join may still be adding, so a copy is taken under the lock.
+            int[] foundPids;
+            lock (allpids)
+            {
+                foundPids = allpids.ToArray();
+            }
             var tasks = new List<TaskItem>();
-            foreach (var pid in allpids)
+            foreach (var pid in foundPids)
             {
                 // A process that has exited since the tool ran makes GetProcessById throw, and
                 // that pid is skipped.
