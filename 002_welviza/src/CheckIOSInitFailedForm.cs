@@ -119,10 +119,12 @@ namespace welviza
                         WTLog.FileLine("fix: AMDS not running, install it");
                         WTUtils.InstallAMDS();
                     }
-                    else
+                    else if (flag)
                     {
                         WTUtils.ShowInfoDialog(WTLocale.FixDone(), false);
                     }
+                    // The labels show the state after the fix, whether or not it worked.
+                    this.CheckStatus(true);
                 }));
             }).Start();
         }

@@ -81,12 +81,11 @@ namespace welviza
             {
                 var httpWebRequest = (HttpWebRequest) WebRequest.Create(url);
                 httpWebRequest.Method = "GET";
-                var responseStream = ((HttpWebResponse) httpWebRequest.GetResponse()).GetResponseStream();
-                var streamReader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
-                var result = streamReader.ReadToEnd();
-                streamReader.Close();
-                responseStream.Close();
-                return result;
+                using (var response = (HttpWebResponse) httpWebRequest.GetResponse())
+                using (var streamReader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8")))
+                {
+                    return streamReader.ReadToEnd();
+                }
             }
             catch (Exception e)
             {
@@ -114,29 +113,28 @@ namespace welviza
 
             try
             {
-                var httpResponse = (HttpWebResponse) ((HttpWebRequest) WebRequest.Create(url)).GetResponse();
-                // This is -1 when the server sends no length, and that -1 is passed through as the
-                // total.
-                var totalBytes = httpResponse.ContentLength;
-                var responseStream = httpResponse.GetResponseStream();
-                var fs = new FileStream(dstFile, FileMode.Create);
-                long totalDownloadedByte = 0;
-                var bufferSize = 1024 * 64;
-                var by = new byte[bufferSize];
-                var osize = responseStream.Read(by, 0, bufferSize);
-                while (osize > 0)
+                using (var httpResponse = (HttpWebResponse) ((HttpWebRequest) WebRequest.Create(url)).GetResponse())
+                using (var responseStream = httpResponse.GetResponseStream())
+                using (var fs = new FileStream(dstFile, FileMode.Create))
                 {
-                    totalDownloadedByte = osize + totalDownloadedByte;
-                    fs.Write(by, 0, osize);
-                    osize = responseStream.Read(by, 0, bufferSize);
-                    // Reported after the next read, so the last call carries the full count. For
-                    // example, a 100 KB body gives 65536 and then 102400. Both values are cast to
-                    // int.
-                    progressCb?.Invoke((int) totalDownloadedByte, (int) totalBytes);
+                    // This is -1 when the server sends no length, and that -1 is passed through as the
+                    // total.
+                    var totalBytes = httpResponse.ContentLength;
+                    long totalDownloadedByte = 0;
+                    var bufferSize = 1024 * 64;
+                    var by = new byte[bufferSize];
+                    var osize = responseStream.Read(by, 0, bufferSize);
+                    while (osize > 0)
+                    {
+                        totalDownloadedByte = osize + totalDownloadedByte;
+                        fs.Write(by, 0, osize);
+                        osize = responseStream.Read(by, 0, bufferSize);
+                        // Reported after the next read, so the last call carries the full count. For
+                        // example, a 100 KB body gives 65536 and then 102400. Both values are cast to
+                        // int.
+                        progressCb?.Invoke((int) totalDownloadedByte, (int) totalBytes);
+                    }
                 }
-
-                fs.Close();
-                responseStream.Close();
                 isSucceeded = true;
             }
             catch (Exception e)
@@ -159,15 +157,15 @@ namespace welviza
                 httpWebRequest.ContentType = "application/x-www-form-urlencoded";
                 httpWebRequest.ContentLength = Encoding.UTF8.GetByteCount(data);
                 // No byte-order mark: ContentLength counts the data's bytes alone.
-                var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream(), new UTF8Encoding(false));
-                streamWriter.Write(data);
-                streamWriter.Close();
-                var responseStream = ((HttpWebResponse) httpWebRequest.GetResponse()).GetResponseStream();
-                var streamReader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
-                var result = streamReader.ReadToEnd();
-                streamReader.Close();
-                responseStream.Close();
-                return result;
+                using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream(), new UTF8Encoding(false)))
+                {
+                    streamWriter.Write(data);
+                }
+                using (var response = (HttpWebResponse) httpWebRequest.GetResponse())
+                using (var streamReader = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8")))
+                {
+                    return streamReader.ReadToEnd();
+                }
             }
             catch (Exception e)
             {

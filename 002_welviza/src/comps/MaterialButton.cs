@@ -68,22 +68,25 @@ namespace welviza.comps
 
             // A one-pixel rectangle covers one extra pixel on the right and bottom, so Width-1 by
             // Height-1 keeps it inside the client area.
-            if (BorderSize == 1)
+            using (var pen = new Pen(BorderColor, BorderSize))
             {
+                if (BorderSize == 1)
+                {
+                    e.Graphics.DrawRectangle(
+                        pen, 0, 0,
+                        this.Width - BorderSize,
+                        this.Height - BorderSize);
+                    return;
+                }
+
+                // Wider pens are centred on the path, so the rectangle is inset by half the width. For
+                // example, BorderSize 4 starts at (2,2).
                 e.Graphics.DrawRectangle(
-                    new Pen(BorderColor, BorderSize), 0, 0,
+                    pen,
+                    BorderSize / 2, BorderSize / 2,
                     this.Width - BorderSize,
                     this.Height - BorderSize);
-                return;
             }
-
-            // Wider pens are centred on the path, so the rectangle is inset by half the width. For
-            // example, BorderSize 4 starts at (2,2).
-            e.Graphics.DrawRectangle(
-                new Pen(BorderColor, BorderSize),
-                BorderSize / 2, BorderSize / 2,
-                this.Width - BorderSize,
-                this.Height - BorderSize);
         }
 
         protected override bool ShowFocusCues => false;

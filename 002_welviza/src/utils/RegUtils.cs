@@ -69,16 +69,18 @@ namespace welviza.utils
         {
             // The key is opened read-only; a missing key or missing value both give null, so
             // callers cannot tell them apart.
-            RegistryKey rk = root.OpenSubKey(key);
-            if (rk != null)
+            using (RegistryKey rk = root.OpenSubKey(key))
             {
-                object ov = rk.GetValue(name);
-                if (ov == null)
+                if (rk != null)
                 {
-                    return null;
+                    object ov = rk.GetValue(name);
+                    if (ov == null)
+                    {
+                        return null;
+                    }
+                    // Non-string values come back as their ToString form, so a DWORD 5 reads as "5".
+                    return ov.ToString();
                 }
-                // Non-string values come back as their ToString form, so a DWORD 5 reads as "5".
-                return ov.ToString();
             }
             return null;
         }
@@ -88,11 +90,13 @@ namespace welviza.utils
             // CreateSubKey opens the key for writing, creating any missing path, so a write never
             // fails for a missing key; it needs write access to the hive, which HKLM and HKCR
             // usually restrict.
-            RegistryKey rk = root.CreateSubKey(key);
-            if (rk != null)
+            using (RegistryKey rk = root.CreateSubKey(key))
             {
-                // Values are always stored as strings.
-                rk.SetValue(name, value);
+                if (rk != null)
+                {
+                    // Values are always stored as strings.
+                    rk.SetValue(name, value);
+                }
             }
         }
         #endregion
