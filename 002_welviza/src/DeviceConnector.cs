@@ -78,20 +78,9 @@ namespace welviza {
                 }
                 return;
             }
-            // clear old state: closed as a manual close, so the old session is torn down on its
-            // own device instead of reconnecting
-            ManualCloseClicked = true;
-            if (_iwsClient != null) {
-                _iwsClient?.Close("Manual Close", true);
-                _iwsClient = null;
-            }
-            else {
-                CurSelectedDevice?.RemoveForward();
-                dataProcessor.Stop();
-            }
-            if (CurSelectedDevice != null) {
-                CurSelectedDevice.OnError = null;
-            }
+            // clear old state: closed as by the user, so the old session is torn down on its own
+            // device instead of reconnecting
+            Close();
             // Reset before any reconnect loop can see it, so a previous Close() does not cancel
             // this session's reconnects.
             ManualCloseClicked = false;

@@ -59,6 +59,15 @@ namespace welviza
             }
         }
 
+        // Listeners are notified from a copy, as forms may register or unregister meanwhile
+        private static DeviceListener[] ListenersCopy()
+        {
+            lock (DeviceListeners)
+            {
+                return DeviceListeners.ToArray();
+            }
+        }
+
         // A flag indicating whether the device lists have been initialized
         private static object InitFlag = null;
 
@@ -129,14 +138,9 @@ namespace welviza
 
             // Invoke on a MethodInvoker runs on this same background thread, so listeners are
             // called off the UI thread.
-            DeviceListener[] listeners;
-            lock (DeviceListeners)
-            {
-                listeners = DeviceListeners.ToArray();
-            }
             new MethodInvoker(() =>
             {
-                foreach (DeviceListener listener in listeners)
+                foreach (DeviceListener listener in ListenersCopy())
                 {
                     listener.OnGetDeviceList(devices);
                 }
@@ -211,12 +215,7 @@ namespace welviza
                 return;
 
             List<WTDevice> devices = GetAllDevices();
-            DeviceListener[] listeners;
-            lock (DeviceListeners)
-            {
-                listeners = DeviceListeners.ToArray();
-            }
-            foreach (DeviceListener listener in listeners)
+            foreach (DeviceListener listener in ListenersCopy())
             {
                 listener.OnGetDeviceList(devices);
             }
