@@ -81,8 +81,8 @@ namespace DotNetVersions
             // A single argument is either "int", "help" or rejected; it is never an operator.
             if (argc == 1)
             {
-                var result = args[0];
-                switch (result)
+                var option = args[0];
+                switch (option)
                 {
                     case "int":
                         // Prints -1 when the key or "Release" value is absent, but the exit code
@@ -95,7 +95,7 @@ namespace DotNetVersions
                         Console.WriteLine("Version: 4.5.2, 4.6, 4.6.1, 4.6.2, 4.7, 4.7.1, 4.7.2, 4.8, 4.8.1");
                         return 0;
                     default:
-                        Console.WriteLine("Invalid operator: " + result);
+                        Console.WriteLine("Invalid operator: " + option);
                         return -1;
                 }
                 return 0;
