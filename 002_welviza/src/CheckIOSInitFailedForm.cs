@@ -83,7 +83,7 @@ namespace welviza
             }).Start();
         }
 
-        private void DownloadITunesLabel_Click(object sender, EventArgs e)
+        private void InstallAMDSLabel_Click(object sender, EventArgs e)
         {
             WTUtils.InstallAMDS();
             WTLog.FileLine("install AMDS");
@@ -101,15 +101,15 @@ namespace welviza
             this.FixAllBtn.Enabled = false;
             WTLog.FileLine("fix all btn click");
             new Thread(delegate () {
-                bool flag = true;
-                IOSDriverMgr _fixMgr = new IOSDriverMgr();
-                if (!_fixMgr.DriverIsOk())
+                bool driverOk = true;
+                IOSDriverMgr fixMgr = new IOSDriverMgr();
+                if (!fixMgr.DriverIsOk())
                 {
-                    flag = _fixMgr.FixAll();
-                    _fixMgr = new IOSDriverMgr();
+                    driverOk = fixMgr.FixAll();
+                    fixMgr = new IOSDriverMgr();
                 }
-                bool flag2 = IOSUtils.CheckAMDSIsOk();
-                WTLog.FileLine("fix result: driver ok? " + flag + ", amds ok? " + flag2);
+                bool amdsOk = IOSUtils.CheckAMDSIsOk();
+                WTLog.FileLine("fix result: driver ok? " + driverOk + ", amds ok? " + amdsOk);
                 this.Invoke(new Action(delegate {
                     this.FixAllBtn.Text = WTLocale.FixOneClick();
                     this.FixAllBtn.Enabled = true;
@@ -119,7 +119,7 @@ namespace welviza
                         WTLog.FileLine("fix: AMDS not running, install it");
                         WTUtils.InstallAMDS();
                     }
-                    else if (flag)
+                    else if (driverOk)
                     {
                         WTUtils.ShowInfoDialog(WTLocale.FixDone(), false);
                     }
@@ -196,7 +196,7 @@ namespace welviza
             this.InstallAMDSLabel.Size = new Size(0xba, 0x11);
             this.InstallAMDSLabel.TabIndex = 0x1a;
             this.InstallAMDSLabel.Text = "安装AppleMobileDeviceService";
-            this.InstallAMDSLabel.Click += new EventHandler(this.DownloadITunesLabel_Click);
+            this.InstallAMDSLabel.Click += new EventHandler(this.InstallAMDSLabel_Click);
             this.label3.AutoSize = true;
             this.label3.Font = new Font("微软雅黑", 9f, FontStyle.Regular, GraphicsUnit.Point, 0x86);
             this.label3.Location = new Point(12, 0xd1);

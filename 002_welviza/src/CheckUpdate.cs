@@ -81,19 +81,19 @@ namespace welviza
 
         private bool HasUpdate(string localVersion, string remoteVersion)
         {
-            string[] strArray = localVersion.Split(new char[] { '.' });
-            string[] strArray2 = remoteVersion.Split(new char[] { '.' });
-            if ((strArray.Length != 4) || (strArray2.Length != 4))
+            string[] localParts = localVersion.Split(new char[] { '.' });
+            string[] remoteParts = remoteVersion.Split(new char[] { '.' });
+            if ((localParts.Length != 4) || (remoteParts.Length != 4))
             {
                 return true;
             }
             for (int i = 0; i < 4; i++)
             {
-                if (int.Parse(strArray[i]) < int.Parse(strArray2[i]))
+                if (int.Parse(localParts[i]) < int.Parse(remoteParts[i]))
                 {
                     return true;
                 }
-                if (int.Parse(strArray[i]) > int.Parse(strArray2[i]))
+                if (int.Parse(localParts[i]) > int.Parse(remoteParts[i]))
                 {
                     return false;
                 }
