@@ -86,7 +86,7 @@ namespace welviza {
             ManualCloseClicked = false;
             CurSelectedDevice = device;
 
-            int port = device.TcpForward(1936, 1936);
+            int port = device.TcpForward(WTDevice.LOCAL_PORT, WTDevice.REMOTE_PORT);
             // ios error process: auto close when app background
             if (device.IsIOS()) {
                 // Errors from an iOS device, such as the app going to the background, are treated
@@ -145,9 +145,9 @@ namespace welviza {
             device.RemoveForward();
             // iOS forwards inside the loop on every attempt; Android forwards once here and again
             // after each failed attempt.
-            int port = 1936;
+            int port = WTDevice.LOCAL_PORT;
             if (!device.IsIOS()) { // android
-                port = device.TcpForward(1936, 1936);
+                port = device.TcpForward(WTDevice.LOCAL_PORT, WTDevice.REMOTE_PORT);
             }
             if (!ReconnectLoop(device, port)) {
                 OnClientClose(sender, "Manual close after reconnect failed");
@@ -171,7 +171,7 @@ namespace welviza {
                 // A port of zero or less means forwarding failed; retry it every 500 ms without
                 // trying to connect.
                 if (device.IsIOS() || port <= 0) {
-                    port = device.TcpForward(1936, 1936);
+                    port = device.TcpForward(WTDevice.LOCAL_PORT, WTDevice.REMOTE_PORT);
                     if (port <= 0) {
                         Thread.Sleep(500);
                         continue;
@@ -188,7 +188,7 @@ namespace welviza {
                 _iwsClient?.Close("Reconnect cancel", false);
                 device.RemoveForward();
                 if (!device.IsIOS()) { // android
-                    device.TcpForward(1936, 1936);
+                    device.TcpForward(WTDevice.LOCAL_PORT, WTDevice.REMOTE_PORT);
                 }
                 Thread.Sleep(500);
             }
