@@ -56,7 +56,6 @@ namespace welviza
                 var pcManager = PCManager.Reset();
                 statusInfo = statusInfo + "\n\nDriver Status:\nIPhone: " + pcManager.GetIPhoneDriverStatus().ToString() + "\nAndroid: " + pcManager.GetAndroidDriverStatus().ToString();
                 statusInfo += "\n" + pcManager.DumpDrivers();
-                var pcDeviceManager = new PCDeviceManager();
                 statusInfo = statusInfo + "\n\nDevice Status:\nIPhone: " + pcManager.GetIPhoneDeviceStatus().ToString() + "\nAndroid: " + pcManager.GetAndroidDeviceStatus().ToString();
                 statusInfo += "\n" + pcManager.DumpDevices();
                 // The driver and device status is appended after the log text, so it always ends

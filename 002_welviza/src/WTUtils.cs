@@ -394,9 +394,8 @@ namespace welviza
         /// <returns></returns>
         public static string MD5Encrypt32(string password)
         {
-            String str2 = password;
             string pwd = "";
-            byte[] result = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(str2)); //加密
+            byte[] result = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(password)); //加密
             for (int i = 0; i < result.Length; i++)
             {
                 pwd = pwd + result[i].ToString("X2");

@@ -19,7 +19,7 @@ namespace welviza.comps
         {
             // Answers the hit-test message with HT_TRANSPARENT, so clicks and hover reach the
             // window underneath. All other messages go to GLControl unchanged.
-            if (m.Msg == (int)0x84)
+            if (m.Msg == 0x84)
             {
                 // HT_TRANSPARENT
                 m.Result = new System.IntPtr(-1);
