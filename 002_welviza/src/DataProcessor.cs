@@ -155,7 +155,7 @@ namespace welviza
         private readonly PacketQue packetQue = new PacketQue(10);
         private readonly DecodeFrame outFrame;
 
-        private readonly DeviceConnector commServer;
+        private readonly DeviceConnector connector;
 
         private int dynamicFrameCount = 0;
         private int curDynamicFPS = 30;
@@ -167,8 +167,8 @@ namespace welviza
         private long lastReceivePtMs;
         private long lastSendPtMs;
 
-        public DataProcessor(DeviceConnector commServer) {
-            this.commServer = commServer;
+        public DataProcessor(DeviceConnector connector) {
+            this.connector = connector;
             // max size 请选择大于 width * height
             this.outFrame = new DecodeFrame(3840 * 2160);
         }
@@ -316,7 +316,7 @@ namespace welviza
             if (curDynamicFPS != decodeFPS) {
                 WTLog.FileLine("Dynamic control fps from " + curDynamicFPS + " -> " + decodeFPS);
                 curDynamicFPS = decodeFPS;
-                commServer.OnNeedDynamicFPS(decodeFPS);
+                connector.OnNeedDynamicFPS(decodeFPS);
             }
         }
 
@@ -379,7 +379,7 @@ namespace welviza
 
             if (gotPicture != 0) {
                 outFrame.index = p.index;
-                commServer.OnFrameDecoded(outFrame); // VN: Update screen
+                connector.OnFrameDecoded(outFrame); // VN: Update screen
                 
             } else {
                 WTLog.FileLine("Error not got picture of frame("+p.index+")");

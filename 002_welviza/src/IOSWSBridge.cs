@@ -290,7 +290,7 @@ namespace welviza
         private void BridgeRunning(Socket socket)
         {
             //接收客户端数据线程
-            var t1 = new Thread(() =>
+            var receiveThread = new Thread(() =>
             {
                 // Whichever direction ends first clears IsServerRunning and closes the socket,
                 // which stops the other's blocking call, so both threads exit. The client's end
@@ -317,7 +317,7 @@ namespace welviza
             });
 
             //发送摄像头数据线程
-            var t2 = new Thread(() =>
+            var sendThread = new Thread(() =>
             {
                 try
                 {
@@ -341,13 +341,13 @@ namespace welviza
 
 
 
-            t1.Start();
-            t2.Start();
+            receiveThread.Start();
+            sendThread.Start();
 
             // Blocks until both directions are done, so the cleanup in StartBridge runs only
             // afterwards.
-            t1.Join();
-            t2.Join();
+            receiveThread.Join();
+            sendThread.Join();
         }
     }
 }

@@ -47,7 +47,7 @@ namespace welviza
         /// </summary>
         private static bool CheckAllScanned(string id, string ip, string displayName)
         {
-            bool flag = false;
+            bool changed = false;
 
             List<NetworkDevice> newScannedDevices = new List<NetworkDevice>();
             lock (AllScannedNetworkDevices)
@@ -60,7 +60,7 @@ namespace welviza
                         if (device.Host() != ip)
                         {
                             WTLog.FileLine("Update device ip " + device + " -> " + ip);
-                            flag = true;
+                            changed = true;
                             // Removing inside the foreach is only safe because of the break right
                             // after it; the device is re-added below with the new IP.
                             AllScannedNetworkDevices.Remove(device);
@@ -77,14 +77,14 @@ namespace welviza
                 {
                     NetworkDevice networkDevice = new NetworkDevice(new DeviceInfo(id, DeviceInfo.DeviceType.TYPE_NETWORK, displayName, ip, DeviceInfo.DeviceStatus.STATUS_NETWORK_OK, true));
                     AllScannedNetworkDevices.Add(networkDevice);
-                    flag = true;
+                    changed = true;
                 }
-                if (flag)
+                if (changed)
                     newScannedDevices.AddRange(AllScannedNetworkDevices);
             }
 
             // Update scanned device lists
-            if (flag)
+            if (changed)
             {
                 lock (ScanListeners)
                 {
@@ -94,7 +94,7 @@ namespace welviza
                     }
                 }
             }
-            return flag;
+            return changed;
         }
 
         /// <summary>

@@ -93,31 +93,31 @@ namespace welviza.analysis
             // Anything not USB is counted as wifi.
             StatInfo statInfo = GetStatInfo();
             statInfo.renderType = (Settings.GetRenderType() == RenderType.CPU ? "cpu" : "opengl");
-            var connector = ConnectStatus.connectDevice;
-            if (connector != null)
+            var device = ConnectStatus.connectDevice;
+            if (device != null)
             {
                 bool isPerIos = DeviceManager.UserPerIsIOS();
                 string phoneType = "unknown";
                 string phoneName = "";
-                if (connector.IsNetwork())
+                if (device.IsNetwork())
                 {
                     phoneType = $"network-{(isPerIos ? "iphone" : "android")}";
                 }
                 else
                 {
-                    if (connector.IsAndroid())
+                    if (device.IsAndroid())
                     {
                         phoneType = "android";
-                    } else if (connector.IsIOS())
+                    } else if (device.IsIOS())
                     {
                         phoneType = "iphone";
                     }
-                    phoneName = connector.devInfo.device;
+                    phoneName = device.devInfo.device;
                 }
                 
                 statInfo.phoneType = phoneType;
                 statInfo.phoneName = phoneName;
-                statInfo.connectionType = connector.IsUsbConnect() ? "usb" : "wifi";
+                statInfo.connectionType = device.IsUsbConnect() ? "usb" : "wifi";
             }
             statInfo.phoneCamRes = ConnectStatus.width + "x" + ConnectStatus.height;
             Update();

@@ -10,7 +10,7 @@ namespace welviza.pc
     public class ComputerInfo
     {
         static readonly object locker = new object();
-        static ComputerInfo deviceInfo = null;
+        static ComputerInfo instance = null;
 
         /// <summary>
         /// Built lazily, once, under the lock. Every later call returns the same instance.
@@ -19,10 +19,10 @@ namespace welviza.pc
         {
             lock (locker)
             {
-                if (deviceInfo == null)
-                    deviceInfo = new ComputerInfo();
+                if (instance == null)
+                    instance = new ComputerInfo();
             }
-            return deviceInfo;
+            return instance;
         }
 
 
@@ -60,15 +60,15 @@ namespace welviza.pc
                 PCDeviceUtils.GetDpi(ref this.dpix, ref this.dpiy);
                 // Win32_ComputerSystemProduct comes last: where there is no WMI it throws, and the
                 // fields above are kept.
-                foreach (ManagementObject disk in new ManagementClass("Win32_ComputerSystemProduct").GetInstances().Cast<ManagementObject>())
+                foreach (ManagementObject product in new ManagementClass("Win32_ComputerSystemProduct").GetInstances().Cast<ManagementObject>())
                 {
                     // Null WMI values become empty strings. If there are several product
                     // instances, the last one wins.
-                    foreach (PropertyData PC in disk.Properties)
+                    foreach (PropertyData property in product.Properties)
                     {
-                        if (PC.Name == "Name") this.name = (PC.Value != null) ? PC.Value.ToString() : "";
-                        else if (PC.Name == "Vendor") this.brand = (PC.Value != null) ? PC.Value.ToString() : "";
-                        else if (PC.Name == "Version") this.model = (PC.Value != null) ? PC.Value.ToString() : "";
+                        if (property.Name == "Name") this.name = (property.Value != null) ? property.Value.ToString() : "";
+                        else if (property.Name == "Vendor") this.brand = (property.Value != null) ? property.Value.ToString() : "";
+                        else if (property.Name == "Version") this.model = (property.Value != null) ? property.Value.ToString() : "";
                     }
                 }
 

@@ -31,16 +31,16 @@ namespace welviza.pc
                 {
                     if (!titem.IsWelviZa())
                     {
-                        bool IsExist = false;
+                        bool exists = false;
                         foreach (var item in finalTask)
                         {
                             if (item.pid == titem.pid)
                             {
-                                IsExist = true;
+                                exists = true;
                                 break;
                             }
                         }
-                        if (!IsExist)
+                        if (!exists)
                         {
                             finalTask.Add(titem);
                         }
@@ -60,22 +60,22 @@ namespace welviza.pc
             {
                 maxCount = 20;
             }
-            List<Thread> td = new List<Thread>();
+            List<Thread> threads = new List<Thread>();
 
             for (int i = 0; i < processes.Length; )
             {
                 int count = ((maxCount > processes.Length - i) ? processes.Length - i : maxCount);
                 var subPs = new System.Diagnostics.Process[count];
                 Array.Copy(processes, i, subPs, 0, count);
-                var tdItem = new Thread(() =>
+                var thread = new Thread(() =>
                 {
                     var taskItems = new SearchTask(subPs).Search(slow);
                     AddTask(taskItems);
                 });
                 i += count;
 
-                tdItem.Start();
-                td.Add(tdItem);
+                thread.Start();
+                threads.Add(thread);
             }
 
             // This runs on the calling thread while the workers search. Its results pass through
@@ -83,7 +83,7 @@ namespace welviza.pc
             var modules = TaskList.ListUsingModule("welviza*");
             AddTask(modules);
 
-            foreach (var item in td)
+            foreach (var item in threads)
             {
                 item.Join();
             }

@@ -225,9 +225,9 @@ namespace welviza.pc
         public List<DriverStoreEntry> FindADBDrivers()
         {
             var entries = GetDriverEntries();
-            List<DriverStoreEntry> df = FindDriversMatchDeviceName(entries, "ADB Interface");
+            List<DriverStoreEntry> adbInterfaceDrivers = FindDriversMatchDeviceName(entries, "ADB Interface");
             List<DriverStoreEntry> result = FindDriverByName(GetDriverEntries(), "android_winusb.inf");
-            result.AddRange(df);
+            result.AddRange(adbInterfaceDrivers);
             return result;
         }
 

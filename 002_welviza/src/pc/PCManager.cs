@@ -29,17 +29,17 @@ namespace welviza.pc
                 ComputerInfo info = ComputerInfo.Instance();
                 WTLog.FileLine("Current computer info: \n" + WTUtils.ToJson(info));
 
-                PCDriverStatus sa = instance.GetAndroidDriverStatus();
-                WTLog.FileLine("Android driver status: " + sa.ToString());
+                PCDriverStatus androidDriverStatus = instance.GetAndroidDriverStatus();
+                WTLog.FileLine("Android driver status: " + androidDriverStatus.ToString());
 
-                PCDriverStatus si = instance.GetIPhoneDriverStatus();
-                WTLog.FileLine("IPhone driver status: " + si.ToString());
+                PCDriverStatus iPhoneDriverStatus = instance.GetIPhoneDriverStatus();
+                WTLog.FileLine("IPhone driver status: " + iPhoneDriverStatus.ToString());
 
-                PCDeviceStatus da = instance.GetAndroidDeviceStatus();
-                WTLog.FileLine("Android device status: " + da.ToString());
+                PCDeviceStatus androidDeviceStatus = instance.GetAndroidDeviceStatus();
+                WTLog.FileLine("Android device status: " + androidDeviceStatus.ToString());
 
-                PCDeviceStatus di = instance.GetIPhoneDeviceStatus();
-                WTLog.FileLine("IPhone device status: " + di.ToString());
+                PCDeviceStatus iPhoneDeviceStatus = instance.GetIPhoneDeviceStatus();
+                WTLog.FileLine("IPhone device status: " + iPhoneDeviceStatus.ToString());
 
                 WTLog.FileLine("PCManager.Initialize end");
             }, null);

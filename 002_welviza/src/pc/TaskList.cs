@@ -43,12 +43,12 @@ namespace welviza.pc
                     string imageName = line.Replace("Image Name:", "").Trim();
                     string pidLine = lines[i + 1].Trim();
 
-                    var sArray = pidLine.Replace("PID:", "").Trim();
+                    var pidText = pidLine.Replace("PID:", "").Trim();
                     try
                     {
-                        int PID = int.Parse(sArray);
+                        int pid = int.Parse(pidText);
 
-                        var task = new TaskItem(imageName, PID);
+                        var task = new TaskItem(imageName, pid);
 
                         list.Add(task);
                     }
