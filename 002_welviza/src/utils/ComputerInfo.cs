@@ -25,7 +25,7 @@ namespace welviza.utils
         public String language;     // 设备语言
 
         private static readonly object locker = new object();
-        private static ComputerInfo deviceInfo = null;
+        private static ComputerInfo instance = null;
 
         public static ComputerInfo Instance()
         {
@@ -33,12 +33,12 @@ namespace welviza.utils
             // lookups in the constructor run a single time.
             lock (locker)
             {
-                if (deviceInfo == null)
+                if (instance == null)
                 {
-                    deviceInfo = new ComputerInfo();
+                    instance = new ComputerInfo();
                 }
             }
-            return deviceInfo;
+            return instance;
         }
 
         private ComputerInfo()
