@@ -90,12 +90,12 @@ namespace welviza
         /// </summary>
         private static string ReadFilePath()
         {
-            var p1 = WTUtils.AppDataFile(FILENAME);
-            if (!File.Exists(p1))
+            var path = WTUtils.AppDataFile(FILENAME);
+            if (!File.Exists(path))
             {
-                p1 = WTUtils.AppInstalledFilePath(FILENAME);
+                path = WTUtils.AppInstalledFilePath(FILENAME);
             }
-            return p1;
+            return path;
         }
 
         private static string WriteFilePath()

@@ -80,7 +80,7 @@ namespace welviza.driver
         /// </summary>
         public static void Initialize()
         {
-            long t1 = WTUtils.CurTimeMs();
+            long startMs = WTUtils.CurTimeMs();
             WTLog.FileLine("init pririrex native dll and check driver!");
             Size? size = CameraDevice.GetPririrexCamSize();
             bool success = true;
@@ -146,7 +146,7 @@ namespace welviza.driver
             }
 
             // all done
-            WTLog.FileLine("init pririrex native dll and check driver end! final driver type: " + driverType + ", cost: " + (WTUtils.CurTimeMs() - t1) + "ms");
+            WTLog.FileLine("init pririrex native dll and check driver end! final driver type: " + driverType + ", cost: " + (WTUtils.CurTimeMs() - startMs) + "ms");
 
             // if error, show msgbox
             if (!IsLoaded())
